@@ -1,0 +1,14 @@
+namespace Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.License;
+
+/// <summary>
+/// Licence data for the settings page; which fields are set depends on LicenseType.
+/// </summary>
+public class LicenseViewModel
+{
+    public string? LicenseType { get; set; }
+    public string? LicenseName { get; set; }
+    public string? LicenseKey { get; set; }
+    public DateTime? FreeUpgradeExpirationDate { get; set; }
+    public int? Quantity { get; set; }
+    public string? LicenseKeyHash { get; set; }
+}

@@ -1,0 +1,54 @@
+using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.Profiling;
+using Oblatix.ManicTime.Shared.Users;
+
+namespace Oblatix.ManicTime.Server.Users;
+
+public partial class UserService : IUserService
+{
+    public async Task<Dictionary<int,IReadOnlySet<ServerUserOperation>>> GetAllowedOperationsAsync(IEnumerable<ServerUser> users, int currentUserId = -1, CancellationToken cancellationToken = default)
+    {
+        var authType = _globalAppSettings.GetSnapshot().AuthenticationType();
+        var isUserCountBelowLicenseLimit = await IsUserCountBelowLicenseLimitAsync(cancellationToken).ConfigureAwait(false);
+        var usersOperationBuilder = new UsersAllowedOperationsBuilder(new UserAllowedOperationsBuilder(authType, currentUserId, isUserCountBelowLicenseLimit));
+        return users.ToDictionary(static a => a.UserId, usersOperationBuilder.Build);
+    }
+
+    public async Task<ServerUser?> ForgetPasswordAsync(ManicTimeUser manicTimeUser, CancellationToken cancellationToken = default)
+    {
+        using var _1 = Profiler.Task("UserService.ForgetPasswordAsync");
+        if (string.IsNullOrEmpty(manicTimeUser.PasswordResetSecret) || manicTimeUser.PasswordResetDate is not {} passwordResetDate)
+            throw new ArgumentException("ForgetPassword arguments are missing.");
+        var users = await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey(manicTimeUser.UserType, manicTimeUser.UserKey), cancellationToken).ConfigureAwait(false);
+        if (users.SingleOrDefault() is not {} user || !string.IsNullOrEmpty(user.LockSecret))
+            return null;
+        var serverUser = user.ForgetPassword(TripleDesCipher.Encrypt(manicTimeUser.PasswordResetSecret), passwordResetDate);
+        return await _userDatabase.SaveAsync(serverUser, cancellationToken).ConfigureAwait(false);
+    }
+
+    public async Task<ServerUser?> GetAsync(IUserSource userSource, CancellationToken cancellationToken = default)
+    {
+        using var _1 = Profiler.Task("UserService.GetAsync");
+        var query = UserDatabaseQuery.All.WithUserTypeAndKey(userSource.UserType, userSource.UserKey);
+        var users = await _userDatabase.GetAsync(query, cancellationToken).ConfigureAwait(false);
+        return users.SingleOrDefault();
+    }
+
+    public async Task<GetOrCreateUserResult> GetOrCreateAsync(IUserSource userSource, CancellationToken cancellationToken = default)
+    {
+        using var _1 = Profiler.Task("UserService.GetOrCreateAsync");
+        while (true)
+        {
+            var query = UserDatabaseQuery.All.WithUserTypeAndKey(userSource.UserType, userSource.UserKey);
+            foreach (var foundUser in await _userDatabase.GetAsync(query, cancellationToken).ConfigureAwait(false))
+                return new GetOrCreateUserResult(GetOrCreateUserResultType.AlreadyExists, foundUser);
+            using var _2 = await _sem.WaitDisposableAsync(cancellationToken).ConfigureAwait(false);
+            var userDetails = await userSource.GetUserDetailsAsync(cancellationToken);
+            var user = userDetails.ToUser();
+            if (!await _userDatabase.SaveByNameAsync(user, cancellationToken).ConfigureAwait(false))
+                continue;
+            var newUser = user.ToServerUser(ManicTimeUser.None);
+            return new GetOrCreateUserResult(GetOrCreateUserResultType.Added, newUser);
+        }
+    }
+}

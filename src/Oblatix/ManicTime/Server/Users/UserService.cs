@@ -1,0 +1,343 @@
+using Autofac;
+using Oblatix.ManicTime.Client.Core;
+using Oblatix.ManicTime.Server.LeaveOfAbsence;
+using Oblatix.ManicTime.Server.Internals;
+using Oblatix.ManicTime.Server.LeaveOfAbsence.Calculations;
+using Oblatix.ManicTime.Server.LeaveOfAbsence.AllowedLeaves;
+using Oblatix.ManicTime.Server.Notifications;
+using Oblatix.ManicTime.Server.Plugins.TagCombinationsStore;
+using Oblatix.ManicTime.Server.Queries.GetTeams;
+using Oblatix.ManicTime.Server.Resources;
+using Oblatix.ManicTime.Server.Screenshots;
+using Oblatix.ManicTime.Server.Security;
+using Oblatix.ManicTime.Server.Security.ServerRoles;
+using Oblatix.ManicTime.Shared.Auditing;
+using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.AsyncHelpers;
+using Oblatix.ManicTime.Shared.Audits;
+using Oblatix.ManicTime.Shared.General;
+using Oblatix.ManicTime.Shared.Login;
+using Oblatix.ManicTime.Shared.MobileDevicesApp;
+using Oblatix.ManicTime.Shared.Multitenancy;
+using Oblatix.ManicTime.Shared.Notifications;
+using Oblatix.ManicTime.Shared.ProductivityAndCategories.Settings;
+using Oblatix.ManicTime.Shared.Queries;
+using Oblatix.ManicTime.Shared.Screenshots;
+using Oblatix.ManicTime.Shared.Tags;
+using Oblatix.ManicTime.Shared.Teams;
+using Oblatix.ManicTime.Shared.Timelines;
+using Oblatix.ManicTime.Shared.Users;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.Versioning;
+
+namespace Oblatix.ManicTime.Server.Users;
+
+using Identity = (ServerUserType, string);
+
+public partial class UserService(
+    IUserDatabase userDatabase,
+    ServerRoleDatabase serverRoleDatabase,
+    TeamDatabase teamDatabase,
+    LeaveService leaveService,
+    LeaveTypeDatabase leaveTypeDatabase,
+    IWindowsUserFinder windowsUserFinder,
+    ITimelineService timelineService,
+    PasswordHasher passwordHasher,
+    ScreenshotsDiagnosticsService screenshotsDiagnosticsService,
+    GlobalAppSettings globalAppSettings,
+    ILogger<UserService> logger,
+    TokenGenerator tokenGenerator,
+    IUserContextScopeFactory userContextScopeFactory,
+    IMultitenancySettings multitenancySettings,
+    NotificationService notificationService,
+    IServiceProvider serviceProvider,
+    TagCombinationListDatabase tagCombinationListDatabase,
+    AnnualLeaveDatabase annualLeaveDatabase,
+    AssignmentUpdaterFactory assignmentUpdaterFactory,
+    TimeProvider timeProvider) : IUserService
+{
+    public bool CanEditUsers => true;
+
+    private readonly ILogger<UserService> _logger = logger;
+    private readonly TokenGenerator _tokenGenerator = tokenGenerator;
+    /// <summary>
+    /// Keyed by username, so creation is serialised per name.
+    /// </summary>
+    private readonly AsyncLockWithKey _getOrCreateUserLock = new AsyncLockWithKey(true);
+    private readonly ServerRoleDatabase _serverRoleDatabase = serverRoleDatabase;
+    private readonly IUserContextScopeFactory _userContextScopeFactory = userContextScopeFactory;
+    private readonly TeamDatabase _teamDatabase = teamDatabase;
+    private readonly LeaveService _leaveService = leaveService;
+    private readonly LeaveTypeDatabase _leaveTypeDatabase = leaveTypeDatabase;
+    private readonly IWindowsUserFinder _windowsUserFinder = windowsUserFinder;
+    private readonly ITimelineService _timelineService = timelineService;
+    private readonly ScreenshotsDiagnosticsService _screenshotsDiagnosticsService = screenshotsDiagnosticsService;
+    private readonly IMultitenancySettings _multitenancySettings = multitenancySettings;
+    private readonly NotificationService _notificationService = notificationService;
+    private readonly PasswordHasher _passwordHasher = passwordHasher;
+    private readonly TagCombinationListDatabase _tagCombinationListDatabase = tagCombinationListDatabase;
+    private readonly AnnualLeaveDatabase _annualLeaveDatabase = annualLeaveDatabase;
+    private readonly AssignmentUpdaterFactory _assignmentUpdaterFactory = assignmentUpdaterFactory;
+    private readonly GlobalAppSettings _globalAppSettings = globalAppSettings;
+    private readonly IUserDatabase _userDatabase = userDatabase;
+    private readonly TimeProvider _timeProvider = timeProvider;
+    /// <summary>
+    /// Resolved from the service provider when the service is constructed, so a missing
+    /// LicenseLoader registration fails at construction time.
+    /// </summary>
+    private readonly LicenseLoader _licenseReader = serviceProvider.GetRequiredService<LicenseLoader>();
+
+    public async Task DeleteAsync(int userId, CancellationToken cancellationToken)
+    {
+        // All deletions share one transaction; if any step throws, ConfirmAsync is never reached
+        // and disposal rolls back, so a user is never left half deleted.
+        using var transaction = await _teamDatabase.TransactionManager.BeginTransactionAsync(cancellationToken);
+
+        await _timelineService.DeleteAsync(userId);
+
+        await _annualLeaveDatabase.DeleteByUserIdAsync(userId, cancellationToken);
+        await _leaveService.DeleteLeavesByUserAsync(userId, cancellationToken);
+        await _globalAppSettings.GetGroupCategoryUpdateSwitchPerUser().DeleteAllAsync(userId, cancellationToken);
+        await _globalAppSettings.GetLeaveAccrualRuleReconciliationDatabase().DeleteByUserIdAsync(userId, cancellationToken);
+        await _globalAppSettings.GetLeaveBalanceAdjustmentModeDatabase().DeleteByUserIdAsync(userId, cancellationToken);
+        await _annualLeaveDatabase.DeleteByUserIdAsync(userId, cancellationToken);
+        await _assignmentUpdaterFactory.GetOrCreate(userId, cancellationToken).DeleteAllAssignmentsAsync(cancellationToken);
+
+        await _globalAppSettings.GetUserToTeamsDatabase().DeleteAllForUserAsync(userId, cancellationToken);
+        // Runs after the user's team links are removed so the primary team is changed once the
+        // memberships are gone.
+        await _teamDatabase.ChangePrimaryTeamByUserAsync(userId, cancellationToken);
+
+        await _notificationService.DeleteAllUserNotificationsAsync(userId, cancellationToken);
+        await tagCombinationListDatabase.DeleteForUserAsync(userId, cancellationToken);
+
+        // The user row is removed last, after every table that refers to the user id has been
+        // cleared.
+        await _userDatabase.DeleteUserAsync(userId, cancellationToken);
+
+        await transaction.ConfirmAsync(cancellationToken);
+    }
+
+    public async Task RemoveAllDeletedUserReferencesAsync(CancellationToken cancellationToken)
+    {
+        // Same order and single transaction as DeleteAsync, applied to every deleted user at once
+        // instead of one id.
+        using var transaction = await _teamDatabase.TransactionManager.BeginTransactionAsync(cancellationToken);
+
+        await _timelineService.RemoveAllDeletedUserReferencesAsync();
+
+        await _annualLeaveDatabase.RemoveAllDeletedUserReferencesAsync(cancellationToken);
+        await _leaveService.RemoveAllDeletedUserReferences(cancellationToken);
+        await _globalAppSettings.GetGroupCategoryUpdateSwitchPerUser().RemoveAllDeletedUserReferencesAsync(cancellationToken);
+        await _globalAppSettings.GetLeaveAccrualRuleReconciliationDatabase().RemoveAllDeletedUserReferencesAsync(cancellationToken);
+        await _globalAppSettings.GetLeaveBalanceAdjustmentModeDatabase().RemoveAllDeletedUserReferencesAsync(cancellationToken);
+        await _annualLeaveDatabase.RemoveAllDeletedUserReferencesAsync(cancellationToken);
+        await _assignmentUpdaterFactory.RemoveAllDeletedUserReferencesAsync(cancellationToken);
+
+        await _globalAppSettings.GetUserToTeamsDatabase().RemoveAllDeletedUserReferencesAsync(cancellationToken);
+        await _teamDatabase.ChangePrimaryTeamForDeletedUsersAsync(cancellationToken);
+
+        await _notificationService.RemoveAllDeletedUserReferencesAsync(cancellationToken);
+        await tagCombinationListDatabase.RemoveAllDeletedUserReferencesAsync(cancellationToken);
+
+        // User records are handled last, after all dependent references are removed.
+        await _userDatabase.RemoveAllDeletedUserReferencesAsync(cancellationToken);
+
+        await transaction.ConfirmAsync(cancellationToken);
+    }
+
+    [SupportedOSPlatform("windows")]
+    public async Task UpdateUserDetailsFromActiveDirectoryAsync(IEnumerable<ServerUser> users, CancellationToken cancellationToken)
+    {
+        // Works through the users 100 at a time: each batch is first filled from the directory,
+        // then written, so lookups and database writes are not interleaved user by user.
+        foreach (var userBatch in users.Batch(100))
+        {
+            foreach (var user in userBatch)
+            {
+                var (displayName, email) = await _windowsUserFinder.GetUserDetailsFromActiveDirectoryAsync(user.Username, cancellationToken);
+
+                // A null from the directory keeps the stored value, so a missing attribute never
+                // blanks an existing display name or email.
+                if (displayName != null)
+                    user.DisplayName = displayName;
+
+                if (email != null)
+                    user.Email = email;
+            }
+
+            foreach (var user in userBatch)
+            {
+                await _userDatabase.UpdateWindowsUserAsync(
+                    user.UserId,
+                    user.DisplayName,
+                    user.Email,
+                    cancellationToken);
+            }
+        }
+
+        // Only reached when every batch succeeded; a failing lookup or update ends the run without
+        // this message, and earlier batches stay written.
+        _logger.LogInformation("Updating user details from AD: finished.");
+    }
+
+    [SupportedOSPlatform("windows")]
+    public async Task RenameDuplicateUsernamesAsync(CancellationToken cancellationToken)
+    {
+        var allUsers = await _userDatabase.GetAllAsync(cancellationToken);
+
+        foreach (var windowsUsers in allUsers.OfType<WindowsUser>())
+        {
+            // Accounts no longer found in the directory are skipped and keep their stored
+            // username.
+            var user = _windowsUserFinder.FindByUsername(windowsUsers.Username);
+            if (user == null)
+            {
+                continue;
+            }
+
+            string existingUsername;
+            try
+            {
+                // Machine-local accounts take the Windows identity name, others the user principal
+                // name; either may be null or throw, which the catch below turns into a skip.
+                existingUsername = user.IsADMachine
+                    ? user.WindowsUserIdentity!.Name
+                    : user.UserPrincipal!.UserPrincipalName;
+            }
+            catch (Exception ex)
+            {
+                _logger.LogWarning(ex, "Failed to determine username for user '{Username}'. They have been skipped from the renaming.", windowsUsers.Username);
+                continue;
+            }
+
+            // Compared case-insensitively after normalising through Username.New, so differences
+            // in letter case alone do not trigger an update.
+            if (!string.Equals(Username.New(existingUsername), windowsUsers.Username, StringComparison.OrdinalIgnoreCase))
+            {
+                await _userDatabase.UpdateWindowsUserAsync(
+                    windowsUsers.UserId,
+                    windowsUsers.DisplayName,
+                    windowsUsers.Email,
+                    cancellationToken);
+            }
+        }
+    }
+
+    public async Task<ServerUser[]> GetOrCreateUsersAsync(
+        IEnumerable<IUserSource> userSources,
+        CancellationToken cancellationToken)
+    {
+        var slaveUsers = new List<SlaveUser>();
+
+        foreach (var userSource in userSources)
+        {
+            var slaveUser = await GetOrCreateUserAsync(userSource, cancellationToken);
+
+            // IsSlave is true when the user already existed, so only users found rather than
+            // created are collected; newly created users are left out of the returned set.
+            if (slaveUser.IsSlave)
+            {
+                slaveUsers.Add((SlaveUser)slaveUser.User);
+            }
+        }
+
+        // An empty source list, or one where every user was newly created, queries with no ids.
+        return await _userDatabase.ResultSetWithWindowsUserInfoAsync([..slaveUsers.Select(x => x.UserId)], cancellationToken);
+    }
+
+
+    public async Task<GetOrCreateUserResult> GetOrCreateUserAsync(IUserSource userSource, CancellationToken cancellationToken)
+    {
+        var user = await GetAsync(userSource, cancellationToken);
+        // A lookup outside the lock serves existing users without contention; only a miss takes
+        // the per-username lock, so concurrent callers for the same name serialise while different
+        // names proceed in parallel.
+        return user != null ? new GetOrCreateUserResult(user, IsSlave: true) : await _getOrCreateUserLock.InvokeAsync(
+            userSource.Username.Value,
+            async () =>
+            {
+                // Repeated inside the lock because another caller may have created the user
+                // between the first lookup and acquiring the lock; without it both callers would
+                // create the same username.
+                var existingUser = await GetAsync(userSource, cancellationToken);
+                return existingUser != null
+                    ? new GetOrCreateUserResult(existingUser, IsSlave: true)
+                    : new GetOrCreateUserResult(await CreateUserAsync(userSource, cancellationToken), IsSlave: false);
+            });
+    }
+
+    public async Task<ServerUser?> GetAsync(IUserSource userSource, CancellationToken cancellationToken)
+    {
+        return await _userDatabase.GetByUsernameAsync(userSource.Username, cancellationToken);
+    }
+
+    /// <summary>
+    /// Creates user, but does not activate user account nor send email.
+    /// It needs to be activated by user, who received email.
+    /// </summary>
+    public async Task<ServerUser> CreateUserAsync(IUserSource manicTimeUser, CancellationToken cancellationToken)
+    {
+        // Debug only; release builds do not check this, and the value is used as the diagnostics
+        // identity below.
+        System.Diagnostics.Debug.Assert(manicTimeUser.Username.Value != null);
+
+        var user = await _userDatabase.AddUserAsync(
+            manicTimeUser,
+            await _globalAppSettings.GetUserJSONSettingsDatabase().GetGlobalDefaultsAsync(),
+            cancellationToken);
+
+        // The automatic team is set first so the user has team membership before being added to
+        // the creator's team.
+        await _teamDatabase.SetAutomaticTeamForUserAsync(user.UserId, cancellationToken);
+
+        // if logged in user does not have permissions to view or edit all user teams,
+        // we still grant the the rights for this user.
+        await _teamDatabase.AssignUserToTeamAsync(
+            user.UserId,
+            (await _teamDatabase.GetPrimaryTeamByUserAsync(_userContextScopeFactory.LoggedInUserId, cancellationToken)).TeamId,
+            false,
+            cancellationToken);
+
+        // Each new user starts with the default annual allowance.
+        await leaveService.CreateEmployeeDefaultAnnualAllowanceAsync(user.UserId);
+
+        screenshotsDiagnosticsService.OnUserAdded(new Identity(manicTimeUser.UserType, manicTimeUser.Username.Value));
+
+        return user;
+    }
+
+    public async Task<ServerUser> UnlockUserAsync(IUserSource user, CancellationToken cancellationToken)
+    {
+        // Clears the login lock by username; the returned user is read afresh so the caller sees
+        // the updated state.
+        await _globalAppSettings.GetLoginAttemptsDatabase().DisableLockForUser(user.Username, cancellationToken);
+
+        _screenshotsDiagnosticsService.OnUserUnlocked(user);
+
+        return await _userDatabase.GetByUsernameAsync(user.Username, cancellationToken);
+    }
+
+    public async Task<ServerUser> LockUserAsync(IUserSource user, CancellationToken cancellationToken)
+    {
+        // Sets the login lock by username, matching UnlockUserAsync.
+        await _globalAppSettings.GetLoginAttemptsDatabase().EnableLockForUser(user.Username, cancellationToken);
+
+        _screenshotsDiagnosticsService.OnUserLocked(user);
+
+        return await _userDatabase.GetByUsernameAsync(user.Username, cancellationToken);
+    }
+
+    public async Task<ServerUser> SetPrimaryTeamAsync(
+        int userId,
+        int? primaryTeamId,
+        CancellationToken cancellationToken = default)
+    {
+        // A null primaryTeamId is passed through unchanged; the user is reloaded so the result
+        // reflects the new team.
+        await _teamDatabase.SetPrimaryTeamForUserAsync(userId, primaryTeamId, cancellationToken);
+        return await _userDatabase.GetUserAsync(userId, cancellationToken);
+    }
+}
