@@ -1,7 +1,6 @@
 using System.Security.Cryptography;
 using System.Xml.Linq;
 using Oblatix.ManicTime.Server.Properties;
-using Oblatix.ManicTime.Shared.Resources;
 
 static class AesCryptoHelper
 {

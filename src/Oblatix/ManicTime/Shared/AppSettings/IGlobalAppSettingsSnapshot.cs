@@ -1,0 +1,15 @@
+namespace Oblatix.ManicTime.Shared.AppSettings;
+
+/// <summary>
+/// A read-only view of one settings scope, beside the server-level values from configuration.
+/// </summary>
+public interface IGlobalAppSettingsSnapshot
+{
+    string DataDir();
+
+    /// <summary>
+    /// The value at a dotted path such as "automaticCategoryAssignment.apiKey", or default when
+    /// nothing is stored there.
+    /// </summary>
+    T? Get<T>(string path);
+}
