@@ -1,9 +1,17 @@
+using System.Security;
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
+using Microsoft.EntityFrameworkCore;
+using Oblatix.ManicTime.Server;
 using Oblatix.ManicTime.Server.ActiveDirectory;
 using Oblatix.ManicTime.Server.AppInsights;
+using Oblatix.ManicTime.Server.Authentication;
 using Oblatix.ManicTime.Server.Authentication.ManicTime;
+using Oblatix.ManicTime.Server.Authentication.ManicTime.Ropcg;
+using Oblatix.ManicTime.Server.Database;
+using Oblatix.ManicTime.Server.Security;
 using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.Profiling;
 using Oblatix.ManicTime.Shared.StartupServices;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -15,16 +23,24 @@ rootBuilder.RegisterInstance<IConfiguration>(builder.Configuration);
 rootBuilder.RegisterInstance(LoggerFactory.Create(logging => logging.AddConsole())).As<ILoggerFactory>();
 rootBuilder.RegisterType<GlobalAppSettings>().SingleInstance();
 rootBuilder.Register(context => context.Resolve<GlobalAppSettings>().GetSnapshot()).As<IGlobalAppSettingsSnapshot>();
-rootBuilder.RegisterModule<ManicTimeAuthenticationModule>();
+rootBuilder.RegisterType<XmlElementRepository>().SingleInstance();
 await using var container = rootBuilder.Build();
 
 builder.Host.UseServiceProviderFactory(new AutofacChildLifetimeScopeServiceProviderFactory(container));
 builder.Host.ConfigureContainer<AutofacChildLifetimeScopeConfigurationAdapter>(adapter => adapter.Add(containerBuilder =>
 {
+    containerBuilder.RegisterModule<ManicTimeAuthenticationModule>();
     containerBuilder.RegisterActiveDirectory();
 }));
 
 builder.Services.AddDataProtection(container);
+builder.Services.AddDbContext<ServerDbContext>((services, options) =>
+    options.UseSqlite($"Data Source={Path.Combine(services.GetRequiredService<IGlobalAppSettingsSnapshot>().DataDir(), "server.db")}"));
+builder.Services.AddHttpContextAccessor();
+builder.Services.Configure<RopcgOptions>(builder.Configuration.GetSection("Ropcg"));
+builder.Services.AddAuthentication(ServerAuthenticationSchemes.OAuth)
+    .AddScheme<RopcgAuthenticationOptions, RopcgAuthenticationHandler>(ServerAuthenticationSchemes.OAuth, null);
+builder.Services.AddAuthorization();
 builder.Services.AddControllers().AddNewtonsoftJson();
 builder.Services.AddApplicationInsightsTelemetry();
 builder.Services.Configure<AppInsightsSamplingSettings>(builder.Configuration.GetSection("AppInsightsSampling"));
@@ -36,8 +52,29 @@ if (app.Configuration["DataProtection:Key"] is { } key)
     AesCryptoHelper.SetKey(SymbolDecoder.DecodeBytes(key));
 if (app.Configuration["DataProtection:Iv"] is { } iv)
     AesCryptoHelper.SetIv(SymbolDecoder.DecodeBytes(iv));
+if (app.Configuration["TokenCipher:Key"] is { } tokenKey)
+    TripleDesCipher.SetKey(SymbolDecoder.DecodeBytes(tokenKey));
+Profiler.Logger = app.Services.GetRequiredService<ILoggerFactory>().CreateLogger(nameof(Profiler));
+
+await DatabaseSetup.SetupAsync(app.Services, app.Configuration);
 
 app.ConfigureAppInsights();
+app.Use(async (context, next) =>
+{
+    try
+    {
+        await next(context);
+    }
+    catch (SecurityException) when (context.Response.HasStarted == false)
+    {
+        context.Response.StatusCode = StatusCodes.Status403Forbidden;
+    }
+});
+app.UseAuthentication();
+app.UseMiddleware<RopcgResponseMiddleware>();
+app.UseMiddleware<RopcgMiddleware>();
+app.UseMiddleware<UserContextMiddleware>();
+app.UseAuthorization();
 app.MapControllers();
 
 app.Run();

@@ -1,6 +1,8 @@
 using System.Collections.Concurrent;
 using Microsoft.Extensions.Configuration;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
 
 namespace Oblatix.ManicTime.Shared.AppSettings;
 
@@ -11,6 +13,8 @@ namespace Oblatix.ManicTime.Shared.AppSettings;
 public class GlobalAppSettings(IConfiguration configuration)
 {
     private const string GlobalScope = "Global";
+
+    private static readonly JsonSerializer Serializer = JsonSerializer.Create(new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() });
 
     private readonly IConfiguration _configuration = configuration;
     private readonly ConcurrentDictionary<string, JObject> _documents = new();
@@ -109,6 +113,11 @@ public class GlobalAppSettings(IConfiguration configuration)
             return Settings.DataDir();
         }
 
+        public string AuthenticationType()
+        {
+            return Settings._configuration["Server:AuthenticationType"] ?? "ManicTime";
+        }
+
         public T? Get<T>(string path)
         {
             var token = Document.SelectToken(path);
@@ -136,7 +145,7 @@ public class GlobalAppSettings(IConfiguration configuration)
                 parent = child;
             }
 
-            parent[names[^1]] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
+            parent[names[^1]] = value == null ? JValue.CreateNull() : JToken.FromObject(value, Serializer);
         }
 
         public Task CommitAsync(CancellationToken cancellationToken = default)

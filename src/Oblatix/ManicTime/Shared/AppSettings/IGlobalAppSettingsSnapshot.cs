@@ -8,6 +8,11 @@ public interface IGlobalAppSettingsSnapshot
     string DataDir();
 
     /// <summary>
+    /// How users sign in: "ManicTime", "Windows" or "OpenIdConnect".
+    /// </summary>
+    string AuthenticationType();
+
+    /// <summary>
     /// The value at a dotted path such as "automaticCategoryAssignment.apiKey", or default when
     /// nothing is stored there.
     /// </summary>

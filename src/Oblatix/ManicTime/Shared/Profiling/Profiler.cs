@@ -1,0 +1,28 @@
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
+
+namespace Oblatix.ManicTime.Shared.Profiling;
+
+/// <summary>
+/// Measures a piece of work: the scope that <see cref="Task"/> gives logs its duration when it is
+/// disposed.
+/// </summary>
+public static class Profiler
+{
+    public static ILogger Logger { get; set; } = NullLogger.Instance;
+
+    public static IDisposable Task([CallerMemberName] string? name = null)
+    {
+        return new Scope(name, Stopwatch.GetTimestamp());
+    }
+
+    private sealed class Scope(string? name, long started) : IDisposable
+    {
+        public void Dispose()
+        {
+            Logger.LogDebug("{Name} took {Milliseconds} ms", name, Stopwatch.GetElapsedTime(started).TotalMilliseconds);
+        }
+    }
+}

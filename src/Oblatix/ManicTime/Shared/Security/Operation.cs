@@ -1,0 +1,9 @@
+namespace Oblatix.ManicTime.Shared.Security;
+
+/// <summary>
+/// What a signed-in user may be authorized to do.
+/// </summary>
+public enum Operation
+{
+    ManageSettings,
+}
