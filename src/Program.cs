@@ -9,9 +9,11 @@ using Oblatix.ManicTime.Server.Authentication;
 using Oblatix.ManicTime.Server.Authentication.ManicTime;
 using Oblatix.ManicTime.Server.Authentication.ManicTime.Ropcg;
 using Oblatix.ManicTime.Server.Database;
+using Oblatix.ManicTime.Server.ProductivityAndCategories.AutomaticCategoryAssignment.WebCat.ApiKeyProvider;
 using Oblatix.ManicTime.Server.Security;
 using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Shared.Profiling;
+using Oblatix.ManicTime.Shared.DocumentDb;
+using Oblatix.ManicTime.Shared.Logging;
 using Oblatix.ManicTime.Shared.StartupServices;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -20,7 +22,7 @@ var builder = WebApplication.CreateBuilder(args);
 // child scope of it, so both share one GlobalAppSettings.
 var rootBuilder = new ContainerBuilder();
 rootBuilder.RegisterInstance<IConfiguration>(builder.Configuration);
-rootBuilder.RegisterInstance(LoggerFactory.Create(logging => logging.AddConsole())).As<ILoggerFactory>();
+rootBuilder.RegisterInstance(ApplicationLog.LoggerFactory).As<ILoggerFactory>().ExternallyOwned();
 rootBuilder.RegisterType<GlobalAppSettings>().SingleInstance();
 rootBuilder.Register(context => context.Resolve<GlobalAppSettings>().GetSnapshot()).As<IGlobalAppSettingsSnapshot>();
 rootBuilder.RegisterType<XmlElementRepository>().SingleInstance();
@@ -30,7 +32,18 @@ builder.Host.UseServiceProviderFactory(new AutofacChildLifetimeScopeServiceProvi
 builder.Host.ConfigureContainer<AutofacChildLifetimeScopeConfigurationAdapter>(adapter => adapter.Add(containerBuilder =>
 {
     containerBuilder.RegisterModule<ManicTimeAuthenticationModule>();
+    containerBuilder.RegisterModule<UpdaterModule>();
     containerBuilder.RegisterActiveDirectory();
+
+    containerBuilder.RegisterType<RefusingLicenseInfoSource>().As<ILicenseInfoSource>().SingleInstance();
+    containerBuilder.RegisterType<DocumentDatabase>().InstancePerLifetimeScope();
+    containerBuilder.RegisterType<DocumentSignatureProvider>().InstancePerLifetimeScope();
+    containerBuilder.RegisterType<DocumentHashApiKeyProvider>().InstancePerLifetimeScope();
+    containerBuilder.RegisterType<CloudWebCatApiKeyProvider>().SingleInstance();
+    if (container.Resolve<IGlobalAppSettingsSnapshot>().MultitenancyEnabled())
+        containerBuilder.Register(context => context.Resolve<CloudWebCatApiKeyProvider>()).As<IWebCatApiKeyProvider>();
+    else
+        containerBuilder.Register(context => context.Resolve<DocumentHashApiKeyProvider>()).As<IWebCatApiKeyProvider>();
 }));
 
 builder.Services.AddDataProtection(container);
@@ -54,7 +67,6 @@ if (app.Configuration["DataProtection:Iv"] is { } iv)
     AesCryptoHelper.SetIv(SymbolDecoder.DecodeBytes(iv));
 if (app.Configuration["TokenCipher:Key"] is { } tokenKey)
     TripleDesCipher.SetKey(SymbolDecoder.DecodeBytes(tokenKey));
-Profiler.Logger = app.Services.GetRequiredService<ILoggerFactory>().CreateLogger(nameof(Profiler));
 
 await DatabaseSetup.SetupAsync(app.Services, app.Configuration);
 

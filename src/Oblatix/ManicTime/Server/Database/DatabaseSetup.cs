@@ -36,7 +36,7 @@ public static class DatabaseSetup
 
         var userDatabase = scope.ServiceProvider.GetRequiredService<IUserDatabase>();
         var userKey = username.ToLower();
-        if ((await userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey("ManicTime", userKey), CancellationToken.None)).Count != 0)
+        if ((await userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey("ManicTime", userKey), CancellationToken.None)).Length != 0)
         {
             return;
         }

@@ -9,7 +9,7 @@ namespace Oblatix.ManicTime.Server.Database;
 /// </summary>
 public class UserDao(ServerDbContext database, UserCache userCache) : IUserDatabase
 {
-    public async Task<IReadOnlyList<ServerUser>> GetAsync(UserDatabaseQuery query, CancellationToken cancellationToken)
+    public async Task<ServerUser[]> GetAsync(UserDatabaseQuery query, CancellationToken cancellationToken)
     {
         var users = database.Users.AsNoTracking();
         if (query.UserType != null)
@@ -17,7 +17,7 @@ public class UserDao(ServerDbContext database, UserCache userCache) : IUserDatab
         if (query.UserKey != null)
             users = users.Where(user => user.UserKey == query.UserKey);
 
-        return await users.ToListAsync(cancellationToken);
+        return await users.ToArrayAsync(cancellationToken);
     }
 
     public async Task<ServerUser> SaveAsync(ServerUser user, CancellationToken cancellationToken)

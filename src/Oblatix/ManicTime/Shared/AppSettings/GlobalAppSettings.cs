@@ -26,6 +26,11 @@ public class GlobalAppSettings(IConfiguration configuration)
         return new Snapshot(this, Load(GlobalScope));
     }
 
+    public IGlobalAppSettingsSnapshot GetSnapshotForGlobalScope()
+    {
+        return GetSnapshot();
+    }
+
     public async Task<IGlobalAppSettingsUpdater> GetUpdaterForGlobalScopeAsync(CancellationToken cancellationToken = default)
     {
         var scopeLock = _scopeLocks.GetOrAdd(GlobalScope, _ => new SemaphoreSlim(1, 1));
@@ -116,6 +121,11 @@ public class GlobalAppSettings(IConfiguration configuration)
         public string AuthenticationType()
         {
             return Settings._configuration["Server:AuthenticationType"] ?? "ManicTime";
+        }
+
+        public bool MultitenancyEnabled()
+        {
+            return Settings._configuration.GetValue<bool>("Server:Multitenancy");
         }
 
         public T? Get<T>(string path)

@@ -13,6 +13,11 @@ public interface IGlobalAppSettingsSnapshot
     string AuthenticationType();
 
     /// <summary>
+    /// Whether one server serves many tenants.
+    /// </summary>
+    bool MultitenancyEnabled();
+
+    /// <summary>
     /// The value at a dotted path such as "automaticCategoryAssignment.apiKey", or default when
     /// nothing is stored there.
     /// </summary>

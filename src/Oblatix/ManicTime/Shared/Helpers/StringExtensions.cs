@@ -17,4 +17,9 @@ public static class StringExtensions
     {
         return string.IsNullOrEmpty(value) ? value : char.ToUpperInvariant(value[0]) + value[1..];
     }
+
+    public static bool EqualsIgnoringCase(this string? value, string? other)
+    {
+        return string.Equals(value, other, StringComparison.OrdinalIgnoreCase);
+    }
 }

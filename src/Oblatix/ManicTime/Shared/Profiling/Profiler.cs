@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using Microsoft.Extensions.Logging;
-using Microsoft.Extensions.Logging.Abstractions;
+using Oblatix.ManicTime.Shared.Logging;
 
 namespace Oblatix.ManicTime.Shared.Profiling;
 
@@ -11,8 +11,6 @@ namespace Oblatix.ManicTime.Shared.Profiling;
 /// </summary>
 public static class Profiler
 {
-    public static ILogger Logger { get; set; } = NullLogger.Instance;
-
     public static IDisposable Task([CallerMemberName] string? name = null)
     {
         return new Scope(name, Stopwatch.GetTimestamp());
@@ -22,7 +20,7 @@ public static class Profiler
     {
         public void Dispose()
         {
-            Logger.LogDebug("{Name} took {Milliseconds} ms", name, Stopwatch.GetElapsedTime(started).TotalMilliseconds);
+            ApplicationLog.LoggerFactory.CreateLogger(nameof(Profiler)).LogDebug("{Name} took {Milliseconds} ms", name, Stopwatch.GetElapsedTime(started).TotalMilliseconds);
         }
     }
 }

@@ -6,4 +6,6 @@ namespace Oblatix.ManicTime.Shared.Security;
 public enum Operation
 {
     ManageSettings,
+    ViewSettings,
+    GetLicenseKey,
 }

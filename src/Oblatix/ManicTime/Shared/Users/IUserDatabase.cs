@@ -2,7 +2,7 @@ namespace Oblatix.ManicTime.Shared.Users;
 
 public interface IUserDatabase
 {
-    Task<IReadOnlyList<ServerUser>> GetAsync(UserDatabaseQuery query, CancellationToken cancellationToken);
+    Task<ServerUser[]> GetAsync(UserDatabaseQuery query, CancellationToken cancellationToken);
 
     /// <summary>
     /// Adds a user whose UserId is 0, else updates it; gives the stored user.
