@@ -9,12 +9,22 @@ using Oblatix.ManicTime.Server.Authentication;
 using Oblatix.ManicTime.Server.Authentication.ManicTime;
 using Oblatix.ManicTime.Server.Authentication.ManicTime.Ropcg;
 using Oblatix.ManicTime.Server.Database;
+using Oblatix.ManicTime.Server.LeaveOfAbsence;
+using Oblatix.ManicTime.Server.LeaveOfAbsence.AllowedLeaves;
+using Oblatix.ManicTime.Server.Notifications;
+using Oblatix.ManicTime.Server.Plugins.TagCombinationsStore;
 using Oblatix.ManicTime.Server.ProductivityAndCategories.AutomaticCategoryAssignment.WebCat.ApiKeyProvider;
+using Oblatix.ManicTime.Server.Screenshots;
 using Oblatix.ManicTime.Server.Security;
+using Oblatix.ManicTime.Server.Users;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.DocumentDb;
 using Oblatix.ManicTime.Shared.Logging;
+using Oblatix.ManicTime.Shared.Multitenancy;
+using Oblatix.ManicTime.Shared.ProductivityAndCategories.Settings;
 using Oblatix.ManicTime.Shared.StartupServices;
+using Oblatix.ManicTime.Shared.Teams;
+using Oblatix.ManicTime.Shared.Timelines;
 
 var builder = WebApplication.CreateBuilder(args);
 
@@ -40,6 +50,18 @@ builder.Host.ConfigureContainer<AutofacChildLifetimeScopeConfigurationAdapter>(a
     containerBuilder.RegisterType<DocumentSignatureProvider>().InstancePerLifetimeScope();
     containerBuilder.RegisterType<DocumentHashApiKeyProvider>().InstancePerLifetimeScope();
     containerBuilder.RegisterType<CloudWebCatApiKeyProvider>().SingleInstance();
+
+    containerBuilder.RegisterType<UserService>().As<IUserService>().InstancePerLifetimeScope();
+    containerBuilder.RegisterType<TokenGenerator>().SingleInstance();
+    containerBuilder.RegisterType<WindowsUserFinder>().As<IWindowsUserFinder>().SingleInstance();
+    containerBuilder.RegisterType<MultitenancySettings>().As<IMultitenancySettings>().SingleInstance();
+    containerBuilder.RegisterInstance(TimeProvider.System);
+    containerBuilder.RegisterType<TimelineService>().As<ITimelineService>().InstancePerLifetimeScope();
+    containerBuilder.RegisterType<ScreenshotsDiagnosticsService>().InstancePerLifetimeScope();
+    foreach (var store in new[] { typeof(TeamDatabase), typeof(TransactionManager), typeof(LeaveService), typeof(LeaveTypeDatabase), typeof(AnnualLeaveDatabase),
+                 typeof(NotificationService), typeof(TagCombinationListDatabase), typeof(AssignmentUpdaterFactory) })
+        containerBuilder.RegisterType(store).InstancePerLifetimeScope();
+
     if (container.Resolve<IGlobalAppSettingsSnapshot>().MultitenancyEnabled())
         containerBuilder.Register(context => context.Resolve<CloudWebCatApiKeyProvider>()).As<IWebCatApiKeyProvider>();
     else

@@ -99,7 +99,7 @@ public class TokenSignInTests
             UserType = "ManicTime",
             UserKey = username,
             Username = username,
-            Name = username,
+            DisplayName = username,
             Password = scope.ServiceProvider.GetRequiredService<PasswordHasher>().HashPassword(password),
             Token = TripleDesCipher.Encrypt(token),
             LockSecret = lockSecret == null ? null : TripleDesCipher.Encrypt(lockSecret),

@@ -5,7 +5,6 @@ using Oblatix.ManicTime.Server.Security.ServerRoles;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Users;
 using Oblatix.ManicTime.Shared.Users.Caching;
-using System.Security.Cryptography;
 
 namespace Oblatix.ManicTime.Server.Database;
 
@@ -46,9 +45,9 @@ public static class DatabaseSetup
             UserType = "ManicTime",
             UserKey = userKey,
             Username = username,
-            Name = username,
+            DisplayName = username,
             Password = scope.ServiceProvider.GetRequiredService<PasswordHasher>().HashPassword(password),
-            Token = TripleDesCipher.Encrypt(Convert.ToHexString(RandomNumberGenerator.GetBytes(32))),
+            Token = TripleDesCipher.Encrypt(scope.ServiceProvider.GetRequiredService<TokenGenerator>().Generate()),
         }, CancellationToken.None);
 
         await scope.ServiceProvider.GetRequiredService<ServerRoleDatabase>().AddMembersAsync(

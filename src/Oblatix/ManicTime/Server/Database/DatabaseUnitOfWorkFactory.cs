@@ -1,15 +1,22 @@
-using Microsoft.EntityFrameworkCore;
-
 namespace Oblatix.ManicTime.Server.Database;
 
 /// <summary>
-/// Gives units of work on a context of their own.
+/// Gives units of work on the lifetime scope's database, so they take part in its transaction.
 /// </summary>
-public class DatabaseUnitOfWorkFactory(DbContextOptions<ServerDbContext> options) : IDatabaseUnitOfWorkFactory
+public class DatabaseUnitOfWorkFactory(ServerDbContext database) : IDatabaseUnitOfWorkFactory
 {
     public Task<IDatabaseUnitOfWork> SetupAsync(CancellationToken cancellationToken)
     {
-        return Task.FromResult<IDatabaseUnitOfWork>(new UnitOfWork(new ServerDbContext(options)));
+        return Task.FromResult<IDatabaseUnitOfWork>(new UnitOfWork(database));
+    }
+
+    public async Task<T> UseAsync<T>(Func<IDatabaseUnitOfWork, Task<T>> work, CancellationToken cancellationToken)
+    {
+        using var unitOfWork = await SetupAsync(cancellationToken);
+        var result = await work(unitOfWork);
+        await unitOfWork.CommitAsync(cancellationToken);
+
+        return result;
     }
 
     private sealed class UnitOfWork(ServerDbContext database) : IDatabaseUnitOfWork
@@ -21,9 +28,11 @@ public class DatabaseUnitOfWorkFactory(DbContextOptions<ServerDbContext> options
             await Database.SaveChangesAsync(cancellationToken);
         }
 
+        /// <summary>
+        /// The database belongs to the lifetime scope, which disposes it.
+        /// </summary>
         public void Dispose()
         {
-            Database.Dispose();
         }
     }
 }

@@ -1,8 +1,7 @@
 namespace Oblatix.ManicTime.Server.Database;
 
 /// <summary>
-/// Work on the database that is stored, as one transaction, by <see cref="CommitAsync"/>; disposed
-/// without it, nothing is stored.
+/// Work on the database whose tracked changes are stored by <see cref="CommitAsync"/>.
 /// </summary>
 public interface IDatabaseUnitOfWork : IDisposable
 {
@@ -14,4 +13,9 @@ public interface IDatabaseUnitOfWork : IDisposable
 public interface IDatabaseUnitOfWorkFactory
 {
     Task<IDatabaseUnitOfWork> SetupAsync(CancellationToken cancellationToken);
+
+    /// <summary>
+    /// Runs <paramref name="work"/> in a unit of work of its own and commits it.
+    /// </summary>
+    Task<T> UseAsync<T>(Func<IDatabaseUnitOfWork, Task<T>> work, CancellationToken cancellationToken);
 }

@@ -15,6 +15,8 @@ public class UserContextAccessor : IAuthorizationTokenAccessor, IUserAccessor, I
 
     public ServerUser User => _current.User ?? throw new SecurityException("No user is signed in.");
 
+    public int LoggedInUserId => User.UserId;
+
     public IDisposable Create(UserContext userContext)
     {
         var previous = _current;

@@ -2,6 +2,7 @@ using System.Security.Claims;
 using Microsoft.AspNetCore.Http;
 using Oblatix.ManicTime.Server.Security.ServerRoles;
 using Oblatix.ManicTime.Shared.Security;
+using Oblatix.ManicTime.Shared.Settings;
 using Oblatix.ManicTime.Shared.Users;
 
 namespace Oblatix.ManicTime.Server.Security;
@@ -28,7 +29,7 @@ public class UserContextMiddleware(RequestDelegate next)
         var isAdministrator = await serverRoleDatabase.IsMemberAsync(
             new ResourceRoleKey(ResourceKey.Server, ServerRole.Administrator.ServerRoleId), user.UserId, context.RequestAborted);
 
-        using (userContextScopeFactory.Create(new UserContext(user, isAdministrator ? AuthorizationToken.Administrator : AuthorizationToken.NotSet)))
+        using (userContextScopeFactory.Create(new UserContext(user, isAdministrator ? AuthorizationToken.Administrator : AuthorizationToken.NotSet, SettingsScopes.User(user.UserId))))
         {
             await next(context);
         }

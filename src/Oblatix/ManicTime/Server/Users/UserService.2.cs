@@ -1,13 +1,9 @@
 using System.Runtime.CompilerServices;
 using System.Runtime.Versioning;
-using Oblatix.ManicTime.Server.BusinessLogic.Audit;
-using Oblatix.ManicTime.Server.BusinessLogic.LocalAccounts;
-using Oblatix.ManicTime.Server.BusinessLogic.Mail;
 using Oblatix.ManicTime.Server.BusinessLogic.Settings;
 using Oblatix.ManicTime.Server.Database;
 using Oblatix.ManicTime.Server.Database.ContextModel;
 using Oblatix.ManicTime.Server.Database.Mapping;
-using Oblatix.ManicTime.Shared.Licenses;
 using Oblatix.ManicTime.Shared.Settings;
 using Oblatix.ManicTime.Shared.Users;
 using Oblatix.ManicTime.Shared.Util;
@@ -15,100 +11,17 @@ using Microsoft.EntityFrameworkCore;
 
 namespace Oblatix.ManicTime.Server.Users;
 
-public partial class UserService(
-    IAuditService auditService,
-    IUserDao userDao,
-    ILicenseService licenseService,
-    IDatabaseUnitOfWorkFactory databaseUnitOfWorkFactory) : IUserService
+public partial class UserService : IUserService
 {
-    public async Task<ServerUser> ForgetPasswordAsync(ManicTimeUser manicTimeUser, CancellationToken cancellationToken)
-    {
-        ServerUser user = await userDao.GetUserAsync(manicTimeUser.Username, cancellationToken);
-
-        if (user == null)
-        {
-            throw new Exception("Invalid username");
-        }
-        else if (user.UserType != "Local")
-        {
-            throw new Exception("Only local user is currently possible");
-        }
-
-        ManicTimeUser newManicTimeUser = (ManicTimeUser)CreateUserSource(manicTimeUser.Username,
-            passwordResetSecret: manicTimeUser.PasswordResetSecret);
-
-        return await userDao.SetPasswordResetSecretAsync(user.UserId, newManicTimeUser.PasswordResetSecret, cancellationToken);
-    }
-
-    public async Task<ServerUser> ResetPasswordAsync(ManicTimeUser manicTimeUser, CancellationToken cancellationToken)
-    {
-        ServerUser user = await userDao.GetUserAsync(manicTimeUser.Username, cancellationToken);
-
-        if (user == null)
-        {
-            throw new Exception("Invalid username");
-        }
-        else if (user.UserType != "Local")
-        {
-            throw new Exception("Only local user is currently possible");
-        }
-
-        UpdateUserResult updateUserResult = await userDao.UpdatePasswordAsync(user.UserId, manicTimeUser.Password, cancellationToken);
-
-        if (updateUserResult.Success == false)
-        {
-            throw new Exception(updateUserResult.ErrorCode + "  " + updateUserResult.ErrorDescription);
-        }
-
-        return await userDao.ResetPasswordResetSecretAsync(user.UserId, cancellationToken);
-    }
-
-    public async Task<ServerUser> ResetPasswordHardAsync(ManicTimeUser manicTimeUser, CancellationToken cancellationToken)
-    {
-        ServerUser user = await userDao.GetUserAsync(manicTimeUser.Username, cancellationToken);
-
-        if (user == null)
-        {
-            throw new Exception("Invalid username");
-        }
-        else if (user.UserType != "Local")
-        {
-            throw new Exception("Only local user is currently possible");
-        }
-
-        UpdateUserResult updateUserResult = await userDao.UpdatePasswordAsync(user.UserId, manicTimeUser.Password, cancellationToken);
-
-        if (updateUserResult.Success == false)
-        {
-            throw new Exception(updateUserResult.ErrorCode + "  " + updateUserResult.ErrorDescription);
-        }
-        return user;
-    }
-
     public async Task ChangeUserEmailAsync(int userId, string? email, CancellationToken cancellationToken)
     {
         await userDao.ChangeUserEmailAsync(userId, email, cancellationToken);
-    }
-
-    public async Task RemoveAllExpiredPasswordResetsAsync(CancellationToken cancellationToken)
-    {
-        await userDao.RemoveAllExpiredPasswordResetsAsync(cancellationToken);
-    }
-
-    public async Task SetMailErrorAsync(int userId, string? mailError, CancellationToken cancellationToken)
-    {
-        await userDao.SetMailErrorAsync(userId, mailError, cancellationToken);
     }
 
     [SupportedOSPlatform("windows")]
     private async Task UpdateUserDetailsFromActiveDirectoryAsync(ServerUser user, CancellationToken cancellationToken)
     {
         await userDao.UpdateUserDetailsFromActiveDirectoryAsync(user, cancellationToken);
-    }
-
-    private async Task RemoveAllUserReferencesAsync(ServerUser user, CancellationToken cancellationToken)
-    {
-        await userDao.RemoveAllUserReferencesAsync(user, cancellationToken);
     }
 
     private async Task DeleteCustomWorkTimeSettingsAsync(int userId, CancellationToken cancellationToken)
@@ -190,33 +103,6 @@ public partial class UserService(
     public async Task<ServerUser> DeactivateAsync(ServerUser serverUser, CancellationToken cancellationToken)
     {
         return await userDao.DeactivateAsync(serverUser, cancellationToken);
-    }
-
-    public async Task<bool> IsUserCountBelowLicenseLimitAsync(CancellationToken cancellationToken = default)
-    {
-        int? userLimit = await licenseService.GetUserLimitAsync(cancellationToken);
-        if (userLimit == null) return true;
-
-        int userCountFromDatabase = await userDao.GetUserCountAsync(cancellationToken);
-        int numberOfUsersProbablyBehindSSO = await userDao.CountUsersNotComingFromADBehindSSO(cancellationToken);
-
-        var getUserAndInvNamesFromAD = UserSource.GetUserAndInvNamesFromAD()
-            .Where(u => u.Name != "Guests" && u.SID != "S-1-5-32-545");
-        TeamDao.WantedIdAndInvNames? teamUserAndInvNames = await userDao.GetNextTeamUsersAndInvNamesAsync(userCountFromDatabase, cancellationToken);
-        int userCountInAD = getUserAndInvNamesFromAD.Count();
-
-        while (teamUserAndInvNames is not null)
-        {
-            if (teamUserAndInvNames.IdAndInvNames.All(idAndInvName =>
-                    getUserAndInvNamesFromAD.Any(newName => newName.Name == idAndInvName.Inv_name)))
-            {
-                teamUserAndInvNames = await userDao.GetNextTeamUsersAndInvNamesAsync(userCountFromDatabase, teamUserAndInvNames.WantedId, cancellationToken);
-            }
-            else
-                break;
-        }
-
-        return userCountFromDatabase - numberOfUsersProbablyBehindSSO + userCountInAD <= userLimit;
     }
 
     #region login filter implementation

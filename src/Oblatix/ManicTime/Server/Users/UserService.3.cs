@@ -6,14 +6,6 @@ namespace Oblatix.ManicTime.Server.Users;
 
 public partial class UserService : IUserService
 {
-    public async Task<Dictionary<int,IReadOnlySet<ServerUserOperation>>> GetAllowedOperationsAsync(IEnumerable<ServerUser> users, int currentUserId = -1, CancellationToken cancellationToken = default)
-    {
-        var authType = _globalAppSettings.GetSnapshot().AuthenticationType();
-        var isUserCountBelowLicenseLimit = await IsUserCountBelowLicenseLimitAsync(cancellationToken).ConfigureAwait(false);
-        var usersOperationBuilder = new UsersAllowedOperationsBuilder(new UserAllowedOperationsBuilder(authType, currentUserId, isUserCountBelowLicenseLimit));
-        return users.ToDictionary(static a => a.UserId, usersOperationBuilder.Build);
-    }
-
     public async Task<ServerUser?> ForgetPasswordAsync(ManicTimeUser manicTimeUser, CancellationToken cancellationToken = default)
     {
         using var _1 = Profiler.Task("UserService.ForgetPasswordAsync");
@@ -34,21 +26,4 @@ public partial class UserService : IUserService
         return users.SingleOrDefault();
     }
 
-    public async Task<GetOrCreateUserResult> GetOrCreateAsync(IUserSource userSource, CancellationToken cancellationToken = default)
-    {
-        using var _1 = Profiler.Task("UserService.GetOrCreateAsync");
-        while (true)
-        {
-            var query = UserDatabaseQuery.All.WithUserTypeAndKey(userSource.UserType, userSource.UserKey);
-            foreach (var foundUser in await _userDatabase.GetAsync(query, cancellationToken).ConfigureAwait(false))
-                return new GetOrCreateUserResult(GetOrCreateUserResultType.AlreadyExists, foundUser);
-            using var _2 = await _sem.WaitDisposableAsync(cancellationToken).ConfigureAwait(false);
-            var userDetails = await userSource.GetUserDetailsAsync(cancellationToken);
-            var user = userDetails.ToUser();
-            if (!await _userDatabase.SaveByNameAsync(user, cancellationToken).ConfigureAwait(false))
-                continue;
-            var newUser = user.ToServerUser(ManicTimeUser.None);
-            return new GetOrCreateUserResult(GetOrCreateUserResultType.Added, newUser);
-        }
-    }
 }

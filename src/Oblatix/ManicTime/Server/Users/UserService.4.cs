@@ -78,7 +78,7 @@ public partial class UserService : IUserService
 
     public async Task<bool> IsUserCountBelowLicenseLimitAsync(CancellationToken cancellationToken)
     {
-        var license = _licenseReader.GetCurrentLicense();
+        var license = _licenseReader.Load();
         var users = await _userDatabase.GetAsync(UserDatabaseQuery.All with { IncludeArchived = false }, cancellationToken).ConfigureAwait(false);
         // Without a license, the limit is 1, so only the first active user fits.
         return users.Length < (license?.License.Copies ?? 1);

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Oblatix.ManicTime.Server.Services.Core;
 using Oblatix.ManicTime.Shared.Profiling;
 using Oblatix.ManicTime.Shared.TimeProviders;
 using Oblatix.ManicTime.Shared.Users;

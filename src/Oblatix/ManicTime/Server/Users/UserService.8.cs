@@ -65,7 +65,7 @@ public partial class UserService : IUserService
     {
         using var scope = Profiler.Task("UserService.SetPrimaryTeamAsync");
 
-        var users = await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserId(userId), cancellationToken)
+        var users = await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserIds(userId), cancellationToken)
             .ConfigureAwait(false);
 
         var user = users.SingleOrDefault();

@@ -1,5 +1,4 @@
 using Oblatix.ManicTime.Shared.Profiling;
-using Oblatix.ManicTime.Shared.SqlDatabase;
 using Oblatix.ManicTime.Shared.Users;
 
 namespace Oblatix.ManicTime.Server.Users;
@@ -15,7 +14,7 @@ partial class UserService
         using (Profiler.Task())
         {
             // SingleOrDefault throws if more than one stored user has this username.
-            var existingUser = (await GetAsync(UserDatabaseQuery.All.WithUsernames(manicTimeUser.Username), cancellationToken).ConfigureAwait(false)).SingleOrDefault();
+            var existingUser = (await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUsernames(manicTimeUser.Username), cancellationToken).ConfigureAwait(false)).SingleOrDefault();
             if (existingUser != null && !existingUser.Deleted)
             {
                 return existingUser;

@@ -17,8 +17,8 @@ partial class UserService
         {
             // Custom working times are removed before timelines; a failure in the first step
             // leaves timelines in place.
-            await RemoveFromCustomWorkingTimesAsync(user.Id, cancellationToken).ConfigureAwait(false);
-            await RemoveFromTimelinesAsync(user.Id, cancellationToken).ConfigureAwait(false);
+            await RemoveFromCustomWorkingTimesAsync(user.UserId, cancellationToken).ConfigureAwait(false);
+            await RemoveFromTimelinesAsync(user.UserId, cancellationToken).ConfigureAwait(false);
         }
     }
 
@@ -47,7 +47,7 @@ partial class UserService
     }
     async Task RemoveFromTimelinesAsync(int userId, CancellationToken cancellationToken)
     {
-        var timelines = (await _timelineService.GetTimelinesAsync(cancellationToken).ConfigureAwait(false)).Where(t => t.UserId == userId);
+        var timelines = (await _timelineService.GetTimelinesAsync(cancellationToken).ConfigureAwait(false)).Where(t => t.OwnerId == userId);
         foreach (var timeline in timelines)
         {
             // Each timeline is deleted in turn with the reason "DeleteUser"; a failure stops the

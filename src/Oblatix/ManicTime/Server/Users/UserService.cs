@@ -1,29 +1,20 @@
 using Autofac;
-using Oblatix.ManicTime.Client.Core;
 using Oblatix.ManicTime.Server.LeaveOfAbsence;
-using Oblatix.ManicTime.Server.Internals;
 using Oblatix.ManicTime.Server.LeaveOfAbsence.Calculations;
 using Oblatix.ManicTime.Server.LeaveOfAbsence.AllowedLeaves;
 using Oblatix.ManicTime.Server.Notifications;
 using Oblatix.ManicTime.Server.Plugins.TagCombinationsStore;
-using Oblatix.ManicTime.Server.Queries.GetTeams;
+using Oblatix.ManicTime.Server.Database;
 using Oblatix.ManicTime.Server.Resources;
 using Oblatix.ManicTime.Server.Screenshots;
 using Oblatix.ManicTime.Server.Security;
 using Oblatix.ManicTime.Server.Security.ServerRoles;
-using Oblatix.ManicTime.Shared.Auditing;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.AsyncHelpers;
-using Oblatix.ManicTime.Shared.Audits;
 using Oblatix.ManicTime.Shared.General;
-using Oblatix.ManicTime.Shared.Login;
-using Oblatix.ManicTime.Shared.MobileDevicesApp;
 using Oblatix.ManicTime.Shared.Multitenancy;
-using Oblatix.ManicTime.Shared.Notifications;
 using Oblatix.ManicTime.Shared.ProductivityAndCategories.Settings;
-using Oblatix.ManicTime.Shared.Queries;
 using Oblatix.ManicTime.Shared.Screenshots;
-using Oblatix.ManicTime.Shared.Tags;
 using Oblatix.ManicTime.Shared.Teams;
 using Oblatix.ManicTime.Shared.Timelines;
 using Oblatix.ManicTime.Shared.Users;
@@ -56,7 +47,9 @@ public partial class UserService(
     TagCombinationListDatabase tagCombinationListDatabase,
     AnnualLeaveDatabase annualLeaveDatabase,
     AssignmentUpdaterFactory assignmentUpdaterFactory,
-    TimeProvider timeProvider) : IUserService
+    TimeProvider timeProvider,
+    IUserDao userDao,
+    IDatabaseUnitOfWorkFactory databaseUnitOfWorkFactory) : IUserService
 {
     public bool CanEditUsers => true;
 
@@ -98,7 +91,7 @@ public partial class UserService(
         await _timelineService.DeleteAsync(userId);
 
         await _annualLeaveDatabase.DeleteByUserIdAsync(userId, cancellationToken);
-        await _leaveService.DeleteLeavesByUserAsync(userId, cancellationToken);
+        await _leaveService.DeleteAllForUserAsync(userId, cancellationToken);
         await _globalAppSettings.GetGroupCategoryUpdateSwitchPerUser().DeleteAllAsync(userId, cancellationToken);
         await _globalAppSettings.GetLeaveAccrualRuleReconciliationDatabase().DeleteByUserIdAsync(userId, cancellationToken);
         await _globalAppSettings.GetLeaveBalanceAdjustmentModeDatabase().DeleteByUserIdAsync(userId, cancellationToken);
@@ -110,40 +103,12 @@ public partial class UserService(
         // memberships are gone.
         await _teamDatabase.ChangePrimaryTeamByUserAsync(userId, cancellationToken);
 
-        await _notificationService.DeleteAllUserNotificationsAsync(userId, cancellationToken);
+        await _notificationService.DeleteAllForUser(userId, cancellationToken);
         await tagCombinationListDatabase.DeleteForUserAsync(userId, cancellationToken);
 
         // The user row is removed last, after every table that refers to the user id has been
         // cleared.
-        await _userDatabase.DeleteUserAsync(userId, cancellationToken);
-
-        await transaction.ConfirmAsync(cancellationToken);
-    }
-
-    public async Task RemoveAllDeletedUserReferencesAsync(CancellationToken cancellationToken)
-    {
-        // Same order and single transaction as DeleteAsync, applied to every deleted user at once
-        // instead of one id.
-        using var transaction = await _teamDatabase.TransactionManager.BeginTransactionAsync(cancellationToken);
-
-        await _timelineService.RemoveAllDeletedUserReferencesAsync();
-
-        await _annualLeaveDatabase.RemoveAllDeletedUserReferencesAsync(cancellationToken);
-        await _leaveService.RemoveAllDeletedUserReferences(cancellationToken);
-        await _globalAppSettings.GetGroupCategoryUpdateSwitchPerUser().RemoveAllDeletedUserReferencesAsync(cancellationToken);
-        await _globalAppSettings.GetLeaveAccrualRuleReconciliationDatabase().RemoveAllDeletedUserReferencesAsync(cancellationToken);
-        await _globalAppSettings.GetLeaveBalanceAdjustmentModeDatabase().RemoveAllDeletedUserReferencesAsync(cancellationToken);
-        await _annualLeaveDatabase.RemoveAllDeletedUserReferencesAsync(cancellationToken);
-        await _assignmentUpdaterFactory.RemoveAllDeletedUserReferencesAsync(cancellationToken);
-
-        await _globalAppSettings.GetUserToTeamsDatabase().RemoveAllDeletedUserReferencesAsync(cancellationToken);
-        await _teamDatabase.ChangePrimaryTeamForDeletedUsersAsync(cancellationToken);
-
-        await _notificationService.RemoveAllDeletedUserReferencesAsync(cancellationToken);
-        await tagCombinationListDatabase.RemoveAllDeletedUserReferencesAsync(cancellationToken);
-
-        // User records are handled last, after all dependent references are removed.
-        await _userDatabase.RemoveAllDeletedUserReferencesAsync(cancellationToken);
+        await _userDatabase.DeleteAsync(userId, cancellationToken);
 
         await transaction.ConfirmAsync(cancellationToken);
     }
@@ -226,53 +191,6 @@ public partial class UserService(
         }
     }
 
-    public async Task<ServerUser[]> GetOrCreateUsersAsync(
-        IEnumerable<IUserSource> userSources,
-        CancellationToken cancellationToken)
-    {
-        var slaveUsers = new List<SlaveUser>();
-
-        foreach (var userSource in userSources)
-        {
-            var slaveUser = await GetOrCreateUserAsync(userSource, cancellationToken);
-
-            // IsSlave is true when the user already existed, so only users found rather than
-            // created are collected; newly created users are left out of the returned set.
-            if (slaveUser.IsSlave)
-            {
-                slaveUsers.Add((SlaveUser)slaveUser.User);
-            }
-        }
-
-        // An empty source list, or one where every user was newly created, queries with no ids.
-        return await _userDatabase.ResultSetWithWindowsUserInfoAsync([..slaveUsers.Select(x => x.UserId)], cancellationToken);
-    }
-
-
-    public async Task<GetOrCreateUserResult> GetOrCreateUserAsync(IUserSource userSource, CancellationToken cancellationToken)
-    {
-        var user = await GetAsync(userSource, cancellationToken);
-        // A lookup outside the lock serves existing users without contention; only a miss takes
-        // the per-username lock, so concurrent callers for the same name serialise while different
-        // names proceed in parallel.
-        return user != null ? new GetOrCreateUserResult(user, IsSlave: true) : await _getOrCreateUserLock.InvokeAsync(
-            userSource.Username.Value,
-            async () =>
-            {
-                // Repeated inside the lock because another caller may have created the user
-                // between the first lookup and acquiring the lock; without it both callers would
-                // create the same username.
-                var existingUser = await GetAsync(userSource, cancellationToken);
-                return existingUser != null
-                    ? new GetOrCreateUserResult(existingUser, IsSlave: true)
-                    : new GetOrCreateUserResult(await CreateUserAsync(userSource, cancellationToken), IsSlave: false);
-            });
-    }
-
-    public async Task<ServerUser?> GetAsync(IUserSource userSource, CancellationToken cancellationToken)
-    {
-        return await _userDatabase.GetByUsernameAsync(userSource.Username, cancellationToken);
-    }
 
     /// <summary>
     /// Creates user, but does not activate user account nor send email.
@@ -309,35 +227,4 @@ public partial class UserService(
         return user;
     }
 
-    public async Task<ServerUser> UnlockUserAsync(IUserSource user, CancellationToken cancellationToken)
-    {
-        // Clears the login lock by username; the returned user is read afresh so the caller sees
-        // the updated state.
-        await _globalAppSettings.GetLoginAttemptsDatabase().DisableLockForUser(user.Username, cancellationToken);
-
-        _screenshotsDiagnosticsService.OnUserUnlocked(user);
-
-        return await _userDatabase.GetByUsernameAsync(user.Username, cancellationToken);
-    }
-
-    public async Task<ServerUser> LockUserAsync(IUserSource user, CancellationToken cancellationToken)
-    {
-        // Sets the login lock by username, matching UnlockUserAsync.
-        await _globalAppSettings.GetLoginAttemptsDatabase().EnableLockForUser(user.Username, cancellationToken);
-
-        _screenshotsDiagnosticsService.OnUserLocked(user);
-
-        return await _userDatabase.GetByUsernameAsync(user.Username, cancellationToken);
-    }
-
-    public async Task<ServerUser> SetPrimaryTeamAsync(
-        int userId,
-        int? primaryTeamId,
-        CancellationToken cancellationToken = default)
-    {
-        // A null primaryTeamId is passed through unchanged; the user is reloaded so the result
-        // reflects the new team.
-        await _teamDatabase.SetPrimaryTeamForUserAsync(userId, primaryTeamId, cancellationToken);
-        return await _userDatabase.GetUserAsync(userId, cancellationToken);
-    }
 }

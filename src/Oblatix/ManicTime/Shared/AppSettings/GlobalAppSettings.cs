@@ -3,6 +3,7 @@ using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
+using Oblatix.ManicTime.Shared.Settings;
 
 namespace Oblatix.ManicTime.Shared.AppSettings;
 
@@ -12,7 +13,7 @@ namespace Oblatix.ManicTime.Shared.AppSettings;
 /// </summary>
 public class GlobalAppSettings(IConfiguration configuration)
 {
-    private const string GlobalScope = "Global";
+    private static readonly string GlobalScope = SettingsScopes.Global.Key;
 
     private static readonly JsonSerializer Serializer = JsonSerializer.Create(new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() });
 
@@ -31,12 +32,26 @@ public class GlobalAppSettings(IConfiguration configuration)
         return GetSnapshot();
     }
 
-    public async Task<IGlobalAppSettingsUpdater> GetUpdaterForGlobalScopeAsync(CancellationToken cancellationToken = default)
+    public Task<IGlobalAppSettingsUpdater> GetUpdaterForGlobalScopeAsync(CancellationToken cancellationToken = default)
     {
-        var scopeLock = _scopeLocks.GetOrAdd(GlobalScope, _ => new SemaphoreSlim(1, 1));
-        await scopeLock.WaitAsync(cancellationToken).ConfigureAwait(false);
+        return GetUpdaterAsync(cancellationToken: cancellationToken);
+    }
 
-        return new Updater(this, GlobalScope, (JObject)Load(GlobalScope).DeepClone(), scopeLock);
+    /// <summary>
+    /// An updater of the last, most specific, of <paramref name="scopes"/> (Global when none are
+    /// given). It waits for the scope's previous updater to be disposed, at most
+    /// <paramref name="lockTimeout"/> when one is given.
+    /// </summary>
+    public async Task<IGlobalAppSettingsUpdater> GetUpdaterAsync(IEnumerable<SettingsScope>? scopes = null, TimeSpan? lockTimeout = null, CancellationToken cancellationToken = default)
+    {
+        var scope = scopes?.LastOrDefault()?.Key ?? GlobalScope;
+        var scopeLock = _scopeLocks.GetOrAdd(scope, _ => new SemaphoreSlim(1, 1));
+        if (await scopeLock.WaitAsync(lockTimeout ?? Timeout.InfiniteTimeSpan, cancellationToken).ConfigureAwait(false) == false)
+        {
+            throw new TimeoutException($"The settings of {scope} are being updated.");
+        }
+
+        return new Updater(this, scope, (JObject)Load(scope).DeepClone(), scopeLock);
     }
 
     /// <summary>
@@ -156,6 +171,22 @@ public class GlobalAppSettings(IConfiguration configuration)
             }
 
             parent[names[^1]] = value == null ? JValue.CreateNull() : JToken.FromObject(value, Serializer);
+        }
+
+        public IReadOnlyList<string> GetAllRootKeys()
+        {
+            return [.. Document.Properties().Select(property => property.Name)];
+        }
+
+        public bool Delete(string path)
+        {
+            var token = Document.SelectToken(path);
+            if (token?.Parent is JProperty property)
+                property.Remove();
+            else
+                token?.Remove();
+
+            return token != null;
         }
 
         public Task CommitAsync(CancellationToken cancellationToken = default)

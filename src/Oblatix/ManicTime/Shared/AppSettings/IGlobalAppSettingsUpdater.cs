@@ -8,5 +8,15 @@ public interface IGlobalAppSettingsUpdater : IGlobalAppSettingsSnapshot, IDispos
 {
     void Set(string path, object? value);
 
+    /// <summary>
+    /// The names of the values at the top of the scope's document.
+    /// </summary>
+    IReadOnlyList<string> GetAllRootKeys();
+
+    /// <summary>
+    /// Removes the value at a dotted path; false when there was none.
+    /// </summary>
+    bool Delete(string path);
+
     Task CommitAsync(CancellationToken cancellationToken = default);
 }

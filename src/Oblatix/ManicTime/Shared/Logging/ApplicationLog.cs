@@ -9,4 +9,9 @@ namespace Oblatix.ManicTime.Shared.Logging;
 public static class ApplicationLog
 {
     public static ILoggerFactory LoggerFactory { get; } = Microsoft.Extensions.Logging.LoggerFactory.Create(logging => logging.AddConsole());
+
+    public static void WriteInfo(string message)
+    {
+        LoggerFactory.CreateLogger(nameof(ApplicationLog)).LogInformation("{Message}", message);
+    }
 }

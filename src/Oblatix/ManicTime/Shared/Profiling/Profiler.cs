@@ -11,16 +11,16 @@ namespace Oblatix.ManicTime.Shared.Profiling;
 /// </summary>
 public static class Profiler
 {
-    public static IDisposable Task([CallerMemberName] string? name = null)
+    public static IDisposable Task([CallerMemberName] string? name = null, string? details = null)
     {
-        return new Scope(name, Stopwatch.GetTimestamp());
+        return new Scope(name, details, Stopwatch.GetTimestamp());
     }
 
-    private sealed class Scope(string? name, long started) : IDisposable
+    private sealed class Scope(string? name, string? details, long started) : IDisposable
     {
         public void Dispose()
         {
-            ApplicationLog.LoggerFactory.CreateLogger(nameof(Profiler)).LogDebug("{Name} took {Milliseconds} ms", name, Stopwatch.GetElapsedTime(started).TotalMilliseconds);
+            ApplicationLog.LoggerFactory.CreateLogger(nameof(Profiler)).LogDebug("{Name} ({Details}) took {Milliseconds} ms", name, details, Stopwatch.GetElapsedTime(started).TotalMilliseconds);
         }
     }
 }

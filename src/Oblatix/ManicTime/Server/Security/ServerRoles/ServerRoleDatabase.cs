@@ -14,6 +14,11 @@ public class ServerRoleDatabase(ServerDbContext database)
         await database.SaveChangesAsync(cancellationToken);
     }
 
+    public async Task RemoveUserFromAllServerRolesAsync(int userId, CancellationToken cancellationToken)
+    {
+        await database.ServerRoleMembers.Where(member => member.UserId == userId).ExecuteDeleteAsync(cancellationToken);
+    }
+
     public Task<bool> IsMemberAsync(ResourceRoleKey key, int userId, CancellationToken cancellationToken)
     {
         return database.ServerRoleMembers.AnyAsync(

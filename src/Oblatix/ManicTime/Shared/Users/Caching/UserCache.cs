@@ -19,4 +19,9 @@ public class UserCache
     {
         _users[user.UserId] = user;
     }
+
+    public void Remove(int userId)
+    {
+        _users.TryRemove(userId, out _);
+    }
 }

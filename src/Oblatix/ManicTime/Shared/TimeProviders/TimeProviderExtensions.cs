@@ -1,0 +1,6 @@
+namespace Oblatix.ManicTime.Shared.TimeProviders;
+
+public static class TimeProviderExtensions
+{
+    public static DateTime GetUtcDateTimeNow(this TimeProvider timeProvider) => timeProvider.GetUtcNow().UtcDateTime;
+}
