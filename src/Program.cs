@@ -16,10 +16,12 @@ using Oblatix.ManicTime.Server.Plugins.TagCombinationsStore;
 using Oblatix.ManicTime.Server.ProductivityAndCategories.AutomaticCategoryAssignment.WebCat.ApiKeyProvider;
 using Oblatix.ManicTime.Server.Screenshots;
 using Oblatix.ManicTime.Server.Security;
+using Oblatix.ManicTime.Server.UiHandlers.App.Services.Administration;
 using Oblatix.ManicTime.Server.Users;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.DocumentDb;
 using Oblatix.ManicTime.Shared.Logging;
+using Oblatix.ManicTime.Shared.Mediator;
 using Oblatix.ManicTime.Shared.Multitenancy;
 using Oblatix.ManicTime.Shared.ProductivityAndCategories.Settings;
 using Oblatix.ManicTime.Shared.StartupServices;
@@ -52,6 +54,8 @@ builder.Host.ConfigureContainer<AutofacChildLifetimeScopeConfigurationAdapter>(a
     containerBuilder.RegisterType<CloudWebCatApiKeyProvider>().SingleInstance();
 
     containerBuilder.RegisterType<UserService>().As<IUserService>().InstancePerLifetimeScope();
+    containerBuilder.RegisterType<UserManagementService>().As<IUserManagementService>().InstancePerLifetimeScope();
+    containerBuilder.RegisterAssemblyTypes(typeof(Program).Assembly).AsClosedTypesOf(typeof(IRequestHandler<,>)).InstancePerLifetimeScope();
     containerBuilder.RegisterType<TokenGenerator>().SingleInstance();
     containerBuilder.RegisterType<WindowsUserFinder>().As<IWindowsUserFinder>().SingleInstance();
     containerBuilder.RegisterType<MultitenancySettings>().As<IMultitenancySettings>().SingleInstance();

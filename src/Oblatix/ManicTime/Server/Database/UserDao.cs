@@ -36,6 +36,11 @@ public class UserDao(ServerDbContext database, UserCache? userCache) : IUserData
         return await users.ToArrayAsync(cancellationToken);
     }
 
+    public async Task<ServerUser?> GetUserAsync(int userId, CancellationToken cancellationToken)
+    {
+        return (await GetAsync(UserDatabaseQuery.All.WithUserIds(userId), cancellationToken)).SingleOrDefault();
+    }
+
     public async Task<ServerUser[]> GetAllAsync(CancellationToken cancellationToken)
     {
         return [.. (await GetAllUsersAsync(cancellationToken)).Select(user => user.UserType == "Windows" ? new WindowsUser(user) : user)];

@@ -8,4 +8,6 @@ public enum Operation
     ManageSettings,
     ViewSettings,
     GetLicenseKey,
+    Edit,
+    Delete,
 }

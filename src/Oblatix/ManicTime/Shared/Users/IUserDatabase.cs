@@ -4,6 +4,8 @@ public interface IUserDatabase
 {
     Task<ServerUser[]> GetAsync(UserDatabaseQuery query, CancellationToken cancellationToken);
 
+    Task<ServerUser?> GetUserAsync(int userId, CancellationToken cancellationToken);
+
     /// <summary>
     /// Every user, those of the "Windows" type as <see cref="WindowsUser"/>.
     /// </summary>

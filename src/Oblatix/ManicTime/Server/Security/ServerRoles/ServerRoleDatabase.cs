@@ -14,6 +14,13 @@ public class ServerRoleDatabase(ServerDbContext database)
         await database.SaveChangesAsync(cancellationToken);
     }
 
+    public async Task RemoveMembersAsync(ResourceRoleKey key, CancellationToken cancellationToken, params int[] userIds)
+    {
+        await database.ServerRoleMembers
+            .Where(member => member.ResourceKey == key.ResourceKey.Value && member.ServerRoleId == key.ServerRoleId && userIds.Contains(member.UserId))
+            .ExecuteDeleteAsync(cancellationToken);
+    }
+
     public async Task RemoveUserFromAllServerRolesAsync(int userId, CancellationToken cancellationToken)
     {
         await database.ServerRoleMembers.Where(member => member.UserId == userId).ExecuteDeleteAsync(cancellationToken);

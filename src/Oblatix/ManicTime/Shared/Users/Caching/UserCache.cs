@@ -15,6 +15,8 @@ public class UserCache
         return _users.Values.FirstOrDefault(user => user.Token == encryptedToken);
     }
 
+    public IEnumerable<ServerUser> GetAll() => _users.Values;
+
     public void Set(ServerUser user)
     {
         _users[user.UserId] = user;

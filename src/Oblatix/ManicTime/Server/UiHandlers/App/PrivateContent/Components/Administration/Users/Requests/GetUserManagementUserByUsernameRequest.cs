@@ -18,7 +18,7 @@ public record GetUserManagementUserByUsernameResponse(UserManagementDisplay? Use
 
 public class GetUserManagementUserByUsernameRequestHandler(IUserManagementService userManagementService) : IRequestHandler<GetUserManagementUserByUsernameRequest, GetUserManagementUserByUsernameResponse>
 {
-    public Task<GetUserManagementUserByUsernameResponse> Execute(GetUserManagementUserByUsernameRequest request, IIdentityContext identity, CancellationToken cancellationToken)
+    public Task<GetUserManagementUserByUsernameResponse> Handle(GetUserManagementUserByUsernameRequest request, CancellationToken cancellationToken)
     {
         // The lookup runs synchronously, so its result is wrapped in an already completed task.
         return Task.FromResult(new GetUserManagementUserByUsernameResponse(userManagementService.GetUserManagementUserByUsername(request.Username)));
