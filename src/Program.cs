@@ -1,3 +1,4 @@
+using System.Reactive.Subjects;
 using System.Security;
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
@@ -8,11 +9,13 @@ using Oblatix.ManicTime.Server.AppInsights;
 using Oblatix.ManicTime.Server.Authentication;
 using Oblatix.ManicTime.Server.Authentication.ManicTime;
 using Oblatix.ManicTime.Server.Authentication.ManicTime.Ropcg;
+using Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.MyTimelines;
 using Oblatix.ManicTime.Server.Database;
 using Oblatix.ManicTime.Server.LeaveOfAbsence;
 using Oblatix.ManicTime.Server.LeaveOfAbsence.AllowedLeaves;
 using Oblatix.ManicTime.Server.Notifications;
 using Oblatix.ManicTime.Server.Plugins.TagCombinationsStore;
+using Oblatix.ManicTime.Server.PrimaryTeams;
 using Oblatix.ManicTime.Server.ProductivityAndCategories.AutomaticCategoryAssignment.WebCat.ApiKeyProvider;
 using Oblatix.ManicTime.Server.Screenshots;
 using Oblatix.ManicTime.Server.Security;
@@ -24,9 +27,12 @@ using Oblatix.ManicTime.Shared.Logging;
 using Oblatix.ManicTime.Shared.Mediator;
 using Oblatix.ManicTime.Shared.Multitenancy;
 using Oblatix.ManicTime.Shared.ProductivityAndCategories.Settings;
+using Oblatix.ManicTime.Shared.ServerTagging;
 using Oblatix.ManicTime.Shared.StartupServices;
+using Oblatix.ManicTime.Shared.Tagging;
 using Oblatix.ManicTime.Shared.Teams;
 using Oblatix.ManicTime.Shared.Timelines;
+using Oblatix.ManicTime.Shared.Timelines.Locking;
 
 var builder = WebApplication.CreateBuilder(args);
 
@@ -45,7 +51,13 @@ builder.Host.ConfigureContainer<AutofacChildLifetimeScopeConfigurationAdapter>(a
 {
     containerBuilder.RegisterModule<ManicTimeAuthenticationModule>();
     containerBuilder.RegisterModule<UpdaterModule>();
+    containerBuilder.RegisterModule<MyTimelinesModule>();
     containerBuilder.RegisterActiveDirectory();
+    containerBuilder.RegisterPrimaryTeams();
+    containerBuilder.RegisterType<Subject<TeamSaved>>().As<IObservable<TeamSaved>>().As<IObserver<TeamSaved>>().SingleInstance();
+    containerBuilder.RegisterType<ServerTagTimelineService>().InstancePerLifetimeScope();
+    containerBuilder.RegisterType<TagImportService>().InstancePerLifetimeScope();
+    containerBuilder.RegisterType<TimelineLockService>().SingleInstance();
 
     containerBuilder.RegisterType<RefusingLicenseInfoSource>().As<ILicenseInfoSource>().SingleInstance();
     containerBuilder.RegisterType<DocumentDatabase>().InstancePerLifetimeScope();

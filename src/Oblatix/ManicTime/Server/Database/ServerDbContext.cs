@@ -22,6 +22,7 @@ public class ServerDbContext(DbContextOptions<ServerDbContext> options) : DbCont
     public DbSet<DocumentMetadata> Documents => Set<DocumentMetadata>();
     public DbSet<TimelineContext> Timelines => Set<TimelineContext>();
     public DbSet<UserTimelineContext> UserTimelines => Set<UserTimelineContext>();
+    public DbSet<TagContext> Tags => Set<TagContext>();
     public DbSet<WorkTimeSettingsContext> UserSpecificWorkTimeSettings => Set<WorkTimeSettingsContext>();
     public DbSet<Team> Teams => Set<Team>();
     public DbSet<TeamMember> TeamMembers => Set<TeamMember>();
@@ -49,6 +50,11 @@ public class ServerDbContext(DbContextOptions<ServerDbContext> options) : DbCont
         {
             userTimeline.HasKey(u => u.UserTimelineId);
             userTimeline.HasOne<TimelineContext>().WithMany().HasForeignKey(u => u.TimelineId);
+        });
+        modelBuilder.Entity<TagContext>(tag =>
+        {
+            tag.HasKey(t => t.TagId);
+            tag.HasOne<TimelineContext>().WithMany().HasForeignKey(t => t.TimelineId);
         });
         modelBuilder.Entity<SessionVersionContext>().HasKey(version => version.SessionVersionId);
         modelBuilder.Entity<WorkTimeSettingsContext>(settings =>

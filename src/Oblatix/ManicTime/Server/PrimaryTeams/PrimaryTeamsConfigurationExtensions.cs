@@ -1,4 +1,5 @@
 using Autofac;
+using Oblatix.ManicTime.Shared.StartupServices;
 
 namespace Oblatix.ManicTime.Server.PrimaryTeams;
 
@@ -11,6 +12,7 @@ public static class PrimaryTeamsConfigurationExtensions
         builder.RegisterType<PrimaryTeamSavedObserver>().SingleInstance();
         builder.RegisterType<PrimaryTeamUpdater>().SingleInstance();
         builder.RegisterType<PrimaryTeamUpdaterScheduler>().SingleInstance();
+        builder.RegisterType<PrimaryTeamsStartupService>().As<IStartupService>().SingleInstance();
 
         return builder;
     }

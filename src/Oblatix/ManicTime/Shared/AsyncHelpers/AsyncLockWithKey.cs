@@ -7,7 +7,11 @@ public class AsyncLockWithKey(bool ignoreCase)
 {
     private readonly Dictionary<string, (SemaphoreSlim Semaphore, int Users)> _locks = new(ignoreCase ? StringComparer.OrdinalIgnoreCase : StringComparer.Ordinal);
 
-    public async Task<IDisposable> LockAsync(string key, CancellationToken cancellationToken)
+    /// <summary>
+    /// Waits for the key's lock, at most <paramref name="timeout"/> when one is given, then throws
+    /// <see cref="TimeoutException"/>.
+    /// </summary>
+    public async Task<IDisposable> LockAsync(string key, CancellationToken cancellationToken, TimeSpan? timeout = null)
     {
         SemaphoreSlim semaphore;
         lock (_locks)
@@ -19,7 +23,8 @@ public class AsyncLockWithKey(bool ignoreCase)
 
         try
         {
-            await semaphore.WaitAsync(cancellationToken).ConfigureAwait(false);
+            if (await semaphore.WaitAsync(timeout ?? Timeout.InfiniteTimeSpan, cancellationToken).ConfigureAwait(false) == false)
+                throw new TimeoutException($"The lock of {key} was not free in time.");
         }
         catch
         {

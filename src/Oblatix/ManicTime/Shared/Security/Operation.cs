@@ -10,4 +10,5 @@ public enum Operation
     GetLicenseKey,
     Edit,
     Delete,
+    ImportTags,
 }

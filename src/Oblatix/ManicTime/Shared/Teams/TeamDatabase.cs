@@ -6,9 +6,10 @@ using Oblatix.ManicTime.Shared.Users;
 namespace Oblatix.ManicTime.Shared.Teams;
 
 /// <summary>
-/// The teams and their members, and the users' primary teams.
+/// The teams and their members, and the users' primary teams. Each save is published as a
+/// <see cref="TeamSaved"/>.
 /// </summary>
-public class TeamDatabase(ServerDbContext database, IUserDatabase userDatabase, TransactionManager transactionManager)
+public class TeamDatabase(ServerDbContext database, IUserDatabase userDatabase, TransactionManager transactionManager, IObserver<TeamSaved> teamSaved)
 {
     public TransactionManager TransactionManager { get; } = transactionManager;
 
@@ -37,7 +38,10 @@ public class TeamDatabase(ServerDbContext database, IUserDatabase userDatabase, 
         foreach (var member in members)
             database.Entry(member).State = EntityState.Detached;
 
-        return saved with { Members = members };
+        saved = saved with { Members = members };
+        teamSaved.OnNext(new TeamSaved(saved));
+
+        return saved;
     }
 
     /// <summary>

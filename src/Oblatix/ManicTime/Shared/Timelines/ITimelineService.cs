@@ -6,6 +6,8 @@ public interface ITimelineService
 {
     Task<TimelineContext[]> GetTimelinesAsync(CancellationToken cancellationToken);
 
+    Task<TimelineContext?> GetTimelineAsync(string timelineKey);
+
     /// <summary>
     /// Deletes the timeline; the reason and the user who deleted it are logged.
     /// </summary>

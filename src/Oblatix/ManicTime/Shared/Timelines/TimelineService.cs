@@ -15,6 +15,11 @@ public class TimelineService(ServerDbContext database, ILogger<TimelineService> 
         return await database.Timelines.AsNoTracking().ToArrayAsync(cancellationToken);
     }
 
+    public Task<TimelineContext?> GetTimelineAsync(string timelineKey)
+    {
+        return database.Timelines.AsNoTracking().SingleOrDefaultAsync(timeline => timeline.TimelineKey == timelineKey);
+    }
+
     public async Task DeleteTimelineAsync(string timelineKey, string reason, int? deletedByUserId = null, CancellationToken cancellationToken = default)
     {
         await database.Timelines.Where(timeline => timeline.TimelineKey == timelineKey).ExecuteDeleteAsync(cancellationToken);

@@ -20,3 +20,15 @@ public class UserTimelineContext
     public int UserId { get; set; }
     public int TimelineId { get; set; }
 }
+
+/// <summary>
+/// A tag on a timeline, from one time to another.
+/// </summary>
+public class TagContext
+{
+    public int TagId { get; set; }
+    public int TimelineId { get; set; }
+    public string Name { get; set; } = "";
+    public DateTime StartTime { get; set; }
+    public DateTime EndTime { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Oblatix.ManicTime.Shared.Teams;
+
+/// <summary>
+/// A team was saved, as it was stored.
+/// </summary>
+public record TeamSaved(Team Team);
