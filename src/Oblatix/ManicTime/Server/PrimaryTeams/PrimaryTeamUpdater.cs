@@ -18,10 +18,7 @@ public class PrimaryTeamUpdater(ILifetimeScope lifetimeScope)
 
         foreach (var user in await userDatabase.GetAsync(UserDatabaseQuery.All, cancellationToken))
         {
-            if (teams.Any(team => team.TeamId == user.PrimaryTeamId && team.CanBePrimaryTeamForUser(user.UserId)))
-                continue;
-
-            var primaryTeamId = teams.FirstOrDefault(team => team.CanBePrimaryTeamForUser(user.UserId))?.TeamId;
+            var primaryTeamId = TeamDatabase.ChoosePrimaryTeamId(teams, user);
             if (primaryTeamId != user.PrimaryTeamId)
                 await userDatabase.SaveAsync(user.SetPrimaryTeamId(primaryTeamId), cancellationToken);
         }

@@ -80,10 +80,19 @@ public class TeamDatabase(ServerDbContext database, IUserDatabase userDatabase, 
         if (user == null)
             return;
 
-        var teams = (await GetAllAsync(cancellationToken)).Where(team => team.CanBePrimaryTeamForUser(userId)).ToArray();
-        var primaryTeamId = teams.Any(team => team.TeamId == user.PrimaryTeamId) ? user.PrimaryTeamId : teams.FirstOrDefault()?.TeamId;
+        var primaryTeamId = ChoosePrimaryTeamId(await GetAllAsync(cancellationToken), user);
         if (primaryTeamId != user.PrimaryTeamId)
             await userDatabase.SaveAsync(user.SetPrimaryTeamId(primaryTeamId), cancellationToken);
+    }
+
+    /// <summary>
+    /// The user's primary team while it can still be one, else the first team that can be, or none.
+    /// </summary>
+    public static int? ChoosePrimaryTeamId(IEnumerable<Team> teams, ServerUser user)
+    {
+        var candidates = teams.Where(team => team.CanBePrimaryTeamForUser(user.UserId)).ToArray();
+
+        return candidates.Any(team => team.TeamId == user.PrimaryTeamId) ? user.PrimaryTeamId : candidates.FirstOrDefault()?.TeamId;
     }
 
     private async Task AssignUserToTeamAsync(Team team, int userId, bool isManager, CancellationToken cancellationToken)
