@@ -138,6 +138,8 @@ public sealed class UserServiceTests : IAsyncLifetime
         database.AnnualLeaves.Add(new AnnualLeave { UserId = user.UserId, Year = 2026 });
         await database.SaveChangesAsync();
         database.ChangeTracker.Clear();
+        var team = await Get<TeamDatabase>().SaveAsync(new Team { Name = "Sales" }.AddMember(user.UserId, false), default);
+        await _users.SetPrimaryTeamAsync(user.UserId, team.TeamId, default);
         using (var updater = await Get<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync())
         {
             updater.Set($"groupCategoryUpdateSwitchPerUser.{user.UserId}", true);
@@ -149,11 +151,15 @@ public sealed class UserServiceTests : IAsyncLifetime
         Assert.NotNull(await FindAsync(user.UserId));
         Assert.Single(await database.Timelines.ToArrayAsync());
         Assert.Single(await database.AnnualLeaves.ToArrayAsync());
+        Assert.Single(await database.TeamMembers.Where(member => member.UserId == user.UserId).ToArrayAsync());
+        Assert.Equal(team.TeamId, (await Get<TeamDatabase>().GetPrimaryTeamByUserAsync(user.UserId, default))?.TeamId);
 
         blockedWrite.Delete();
         await _users.DeleteAsync(user.UserId, default);
         Assert.Empty(await database.Timelines.ToArrayAsync());
         Assert.Empty(await database.AnnualLeaves.ToArrayAsync());
+        Assert.Empty(await database.TeamMembers.Where(member => member.UserId == user.UserId).ToArrayAsync());
+        Assert.Null(await Get<TeamDatabase>().GetPrimaryTeamByUserAsync(user.UserId, default));
         Assert.Null(await FindAsync(user.UserId));
     }
 

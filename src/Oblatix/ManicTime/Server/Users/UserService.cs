@@ -98,7 +98,7 @@ public partial class UserService(
         await _annualLeaveDatabase.DeleteByUserIdAsync(userId, cancellationToken);
         await _assignmentUpdaterFactory.GetOrCreate(userId, cancellationToken).DeleteAllAssignmentsAsync(cancellationToken);
 
-        await _globalAppSettings.GetUserToTeamsDatabase().DeleteAllForUserAsync(userId, cancellationToken);
+        await _teamDatabase.DeleteAllForUserAsync(userId, cancellationToken);
         // Runs after the user's team links are removed so the primary team is changed once the
         // memberships are gone.
         await _teamDatabase.ChangePrimaryTeamByUserAsync(userId, cancellationToken);

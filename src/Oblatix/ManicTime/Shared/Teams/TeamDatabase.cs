@@ -45,6 +45,12 @@ public class TeamDatabase(ServerDbContext database, IUserDatabase userDatabase, 
     }
 
     /// <summary>
+    /// Removes the user from every team.
+    /// </summary>
+    public Task DeleteAllForUserAsync(int userId, CancellationToken cancellationToken) =>
+        database.TeamMembers.Where(member => member.UserId == userId).ExecuteDeleteAsync(cancellationToken);
+
+    /// <summary>
     /// Adds the user to every automatic team.
     /// </summary>
     public async Task SetAutomaticTeamForUserAsync(int userId, CancellationToken cancellationToken)
