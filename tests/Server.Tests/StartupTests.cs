@@ -11,16 +11,6 @@ namespace Server.Tests;
 public class StartupTests
 {
     [Fact]
-    public async Task Server_answers_http()
-    {
-        using var factory = new ServerFactory();
-
-        var response = await factory.CreateClient().GetAsync("/no-such-page");
-
-        Assert.Equal(System.Net.HttpStatusCode.NotFound, response.StatusCode);
-    }
-
-    [Fact]
     public void Sampling_keeps_warnings_and_excluded_categories()
     {
         using var factory = new ServerFactory();

@@ -1,11 +1,6 @@
 namespace Oblatix.ManicTime.Server.ActiveDirectory;
 
 /// <summary>
-/// Reads domains, groups and their users from the directory.
+/// Directory access; registered on Windows only.
 /// </summary>
-public interface IActiveDirectoryApi
-{
-    ActiveDirectoryDomain GetCurrentDomain();
-
-    IReadOnlyList<ActiveDirectoryGroup> GetGroups(ActiveDirectoryDomain domain);
-}
+public interface IActiveDirectoryApi;
