@@ -69,7 +69,7 @@ public class TeamDatabase(ServerDbContext database, IUserDatabase userDatabase, 
 
     public async Task<Team?> GetPrimaryTeamByUserAsync(int userId, CancellationToken cancellationToken)
     {
-        var user = (await userDatabase.GetAsync(UserDatabaseQuery.All.WithUserIds(userId), cancellationToken)).SingleOrDefault();
+        var user = await userDatabase.GetUserAsync(userId, cancellationToken);
 
         return user?.PrimaryTeamId is { } primaryTeamId
             ? (await GetAllAsync(cancellationToken)).SingleOrDefault(team => team.TeamId == primaryTeamId)
@@ -82,7 +82,7 @@ public class TeamDatabase(ServerDbContext database, IUserDatabase userDatabase, 
     /// </summary>
     public async Task ChangePrimaryTeamByUserAsync(int userId, CancellationToken cancellationToken)
     {
-        var user = (await userDatabase.GetAsync(UserDatabaseQuery.All.WithUserIds(userId), cancellationToken)).SingleOrDefault();
+        var user = await userDatabase.GetUserAsync(userId, cancellationToken);
         if (user == null)
             return;
 
