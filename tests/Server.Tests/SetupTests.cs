@@ -1,3 +1,4 @@
+using System.Net;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Oblatix.ManicTime.Shared.AppSettings;
@@ -26,6 +27,17 @@ public class SetupTests
         Assert.Equal("https://time.example.com", JObject.Parse(await client.GetStringAsync("/ui-api/setup"))["server"]!["url"]);
         var stored = JObject.Parse(await (await client.PostAsync("/ui-api/setup", null)).Content.ReadAsStringAsync());
         Assert.Equal("https://time.example.com", stored["server"]!["url"]);
+    }
+
+    [Fact]
+    public async Task Deployment_settings_need_the_settings_right()
+    {
+        await using var factory = new ServerFactory();
+        await TokenSignInTests.AddUserAsync(factory, "ann", "password", "ann-token");
+        var client = await factory.CreateClientForAsync("ann", "password");
+
+        Assert.Equal(HttpStatusCode.Forbidden, (await client.GetAsync("/ui-api/setup")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await client.PostAsync("/ui-api/setup", null)).StatusCode);
     }
 
     [Fact]
