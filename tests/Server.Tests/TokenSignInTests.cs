@@ -50,6 +50,15 @@ public class TokenSignInTests
             Assert.Equal("manictime/token", link["rel"]);
             Assert.Equal("http://localhost/api/token", link["href"]);
         }
+
+        var answer = await factory.Server.SendAsync(context =>
+        {
+            context.Request.Path = "/ui-api/screenshotsSettings";
+            context.Request.Headers.Accept = "application/json, text/json";
+        });
+        Assert.Equal((int)HttpStatusCode.Unauthorized, answer.Response.StatusCode);
+        Assert.StartsWith("application/json", answer.Response.ContentType);
+        Assert.Equal("manictime/token", JObject.Parse(await new StreamReader(answer.Response.Body).ReadToEndAsync())["links"]![0]!["rel"]);
     }
 
     [Fact]

@@ -58,7 +58,7 @@ public class RopcgResponseMiddleware
                 var mediaTypes = acceptHeader.Split(',').Select(a => a.Trim());
 
                 var supportedMediaType =
-                    formatter.SupportedMediaTypes.SingleOrDefault(a =>
+                    formatter.SupportedMediaTypes.FirstOrDefault(a =>
                         mediaTypes.Any(smt => smt.Equals(a, StringComparison.OrdinalIgnoreCase)));
                 if (supportedMediaType != null)
                 {
