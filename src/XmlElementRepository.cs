@@ -65,8 +65,7 @@ internal class XmlElementRepository(IGlobalAppSettingsSnapshot appSettings, ILog
     }
 
     /// <summary>
-    /// Any read or decrypt failure deletes the file, so an unreadable key is lost permanently
-    /// rather than retried on the next read.
+    /// Any read or decrypt failure leaves the file in place, so it is read again next time.
     /// </summary>
     private XElement? ReadKeyFromFile(FileSystemInfo fileSystemInfo)
     {
@@ -77,8 +76,6 @@ internal class XmlElementRepository(IGlobalAppSettingsSnapshot appSettings, ILog
         catch (Exception ex)
         {
             _logger.LogError(ex, $"Error reading XElement in ManicTimeDataProtectionKeyRepository from file {fileSystemInfo.FullName}");
-
-            File.Delete(fileSystemInfo.FullName);
 
             return null;
         }

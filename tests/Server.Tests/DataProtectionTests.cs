@@ -28,7 +28,7 @@ public class DataProtectionTests
     }
 
     [Fact]
-    public async Task Unreadable_key_file_is_dropped()
+    public async Task Unreadable_key_file_is_skipped_and_kept()
     {
         await using var factory = new ServerFactory();
         var keysDir = Directory.CreateDirectory(Path.Combine(factory.DataDir, "DataProtectionKeys"));
@@ -37,7 +37,7 @@ public class DataProtectionTests
         var repository = factory.Services.GetRequiredService<IOptions<KeyManagementOptions>>().Value.XmlRepository!;
 
         Assert.Single(repository.GetAllElements());
-        Assert.False(File.Exists(unreadable));
+        Assert.True(File.Exists(unreadable));
     }
 
     [Fact]
