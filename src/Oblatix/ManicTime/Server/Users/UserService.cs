@@ -182,10 +182,9 @@ public partial class UserService(
             // in letter case alone do not trigger an update.
             if (!string.Equals(Username.New(existingUsername), windowsUsers.Username, StringComparison.OrdinalIgnoreCase))
             {
-                await _userDatabase.UpdateWindowsUserAsync(
-                    windowsUsers.UserId,
-                    windowsUsers.DisplayName,
-                    windowsUsers.Email,
+                var serverUser = await _userDatabase.GetUserAsync(windowsUsers.UserId, cancellationToken);
+                await _userDatabase.SaveAsync(
+                    serverUser!.Update(Username.New(existingUsername), serverUser.DisplayName, serverUser.UserKey, null),
                     cancellationToken);
             }
         }
