@@ -92,7 +92,7 @@ public partial class UserService : IUserService
 
         var users = await _userDatabase.GetAsync(
                 UserDatabaseQuery.All.WithUserTypeAndKey(manicTimeUser.UserType, manicTimeUser.UserKey),
-                CancellationToken.None)
+                cancellationToken)
             .ConfigureAwait(false);
 
         var user1 = users.SingleOrDefault();
