@@ -39,8 +39,8 @@ public static class LegacyEntityTextDataHelper
             var valueText = element.Value;
             // RelatedActivityId becomes an int when it parses; otherwise it stays text, like every
             // other element.
-            object value = element.Name.LocalName == "RelatedActivityId" && int.TryParse(valueText, out var documentActivityId)
-                ? documentActivityId
+            object value = element.Name.LocalName == "RelatedActivityId" && int.TryParse(valueText, out var relatedActivityId)
+                ? relatedActivityId
                 : valueText;
 
             // Keys are camel-cased here and pascal-cased when written back, so "Notes" reads as
@@ -49,16 +49,16 @@ public static class LegacyEntityTextDataHelper
         }
     }
 
-    public static string? GetTextDataFromActivity(string schemaName, string entityTypeName, int? relactedActivityId, string? activityNotes, ExpandoObject? other)
-        => GetTextData(schemaName, entityTypeName, relactedActivityId, activityNotes, other);
+    public static string? GetTextDataFromActivity(string schemaName, string entityTypeName, int? relatedActivityId, string? activityNotes, ExpandoObject? other)
+        => GetTextData(schemaName, entityTypeName, relatedActivityId, activityNotes, other);
 
     public static string? GetTextDataFromGroup(string schemaName, string entityTypeName, ExpandoObject? other)
         => GetTextData(schemaName, entityTypeName, default(int?), default(string?), other);
 
-    private static string? GetTextData(string schemaName, string entityTypeName, int? relactedActivityId, string? activityNotes, ExpandoObject? other)
+    private static string? GetTextData(string schemaName, string entityTypeName, int? relatedActivityId, string? activityNotes, ExpandoObject? other)
     {
         // With no extra values, no related activity and no notes, there is no text data at all.
-        if ((other == null || !other.Any()) && !relactedActivityId.HasValue && activityNotes == null)
+        if ((other == null || !other.Any()) && !relatedActivityId.HasValue && activityNotes == null)
             return null;
 
         // Schemas without a root prefix get no text data, which also keeps GetTextDataRootName
@@ -67,8 +67,8 @@ public static class LegacyEntityTextDataHelper
             return null;
 
         IEnumerable<KeyValuePair<string, object?>> values = other ?? Enumerable.Empty<KeyValuePair<string, object?>>();
-        if (relactedActivityId.HasValue)
-            values = values.Append(new KeyValuePair<string, object?>("RelatedActivityId", relactedActivityId.Value));
+        if (relatedActivityId.HasValue)
+            values = values.Append(new KeyValuePair<string, object?>("RelatedActivityId", relatedActivityId.Value));
         if (activityNotes != null)
             values = values.Append(new KeyValuePair<string, object?>("Notes", activityNotes));
         var elements = values

@@ -26,8 +26,8 @@ public static class PrimaryTeamAggregationExtensions
     {
         // Items without a team are dropped rather than grouped under a null key.
         return source
-            .Select(a => new {a, Team = getPrimaryTeam(a)})
+            .Select(a => new {Item = a, Team = getPrimaryTeam(a)})
             .Where(a => a.Team is not null)
-            .GroupBy(a => a.Team!, a => a.a);
+            .GroupBy(a => a.Team!, a => a.Item);
     }
 }

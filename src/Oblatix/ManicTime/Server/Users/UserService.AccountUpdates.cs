@@ -95,12 +95,12 @@ public partial class UserService : IUserService
                 cancellationToken)
             .ConfigureAwait(false);
 
-        var user1 = users.SingleOrDefault();
+        var serverUser = users.SingleOrDefault();
 
-        if (user1 == null || user1.LockSecret == null)
+        if (serverUser == null || serverUser.LockSecret == null)
             return null;
 
-        if (TripleDesCipher.Decrypt(user1.LockSecret) != manicTimeUser.LockSecret)
+        if (TripleDesCipher.Decrypt(serverUser.LockSecret) != manicTimeUser.LockSecret)
             return null;
 
         var passwordHash = _passwordHasher.HashPassword(manicTimeUser.Password);
@@ -109,8 +109,8 @@ public partial class UserService : IUserService
 
         var cookieSecret = TripleDesCipher.Encrypt(manicTimeUser.CookieSecret);
 
-        user1 = user1.Unlock(passwordHash, tokenKey, cookieSecret);
+        serverUser = serverUser.Unlock(passwordHash, tokenKey, cookieSecret);
 
-        return await _userDatabase.SaveAsync(user1, cancellationToken).ConfigureAwait(false);
+        return await _userDatabase.SaveAsync(serverUser, cancellationToken).ConfigureAwait(false);
     }
 }

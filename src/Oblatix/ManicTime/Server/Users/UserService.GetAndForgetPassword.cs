@@ -8,7 +8,7 @@ public partial class UserService : IUserService
 {
     public async Task<ServerUser?> ForgetPasswordAsync(ManicTimeUser manicTimeUser, CancellationToken cancellationToken = default)
     {
-        using var _1 = Profiler.Task("UserService.ForgetPasswordAsync");
+        using var _ = Profiler.Task("UserService.ForgetPasswordAsync");
         if (string.IsNullOrEmpty(manicTimeUser.PasswordResetSecret) || manicTimeUser.PasswordResetDate is not {} passwordResetDate)
             throw new ArgumentException("ForgetPassword arguments are missing.");
         var users = await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey(manicTimeUser.UserType, manicTimeUser.UserKey), cancellationToken).ConfigureAwait(false);
@@ -20,7 +20,7 @@ public partial class UserService : IUserService
 
     public async Task<ServerUser?> GetAsync(IUserSource userSource, CancellationToken cancellationToken = default)
     {
-        using var _1 = Profiler.Task("UserService.GetAsync");
+        using var _ = Profiler.Task("UserService.GetAsync");
         var query = UserDatabaseQuery.All.WithUserTypeAndKey(userSource.UserType, userSource.UserKey);
         var users = await _userDatabase.GetAsync(query, cancellationToken).ConfigureAwait(false);
         return users.SingleOrDefault();

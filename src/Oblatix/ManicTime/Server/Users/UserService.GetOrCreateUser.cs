@@ -64,16 +64,16 @@ public partial class UserService : IUserService
     {
         using var _ = Profiler.Task("UserService.GetOrCreateUsersAsync");
 
-        var tasks = new List<ServerUser>();
+        var serverUsers = new List<ServerUser>();
         // Sources are handled one at a time, and the first exception stops the rest; users already
         // created stay saved.
-        foreach (var user in userSources)
+        foreach (var userSource in userSources)
         {
-            var getOrCreateUserResult = await GetOrCreateUserAsync(user, cancellationToken).ConfigureAwait(false);
-            tasks.Add(getOrCreateUserResult.ServerUser);
+            var getOrCreateUserResult = await GetOrCreateUserAsync(userSource, cancellationToken).ConfigureAwait(false);
+            serverUsers.Add(getOrCreateUserResult.ServerUser);
         }
         
-        return tasks.ToArray();
+        return serverUsers.ToArray();
     }
 
     public async Task<bool> IsUserCountBelowLicenseLimitAsync(CancellationToken cancellationToken)

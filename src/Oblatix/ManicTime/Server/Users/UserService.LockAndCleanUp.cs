@@ -38,8 +38,8 @@ namespace Oblatix.ManicTime.Server.Users {
       using var profiling = Profiler.Task("UserService.RemoveAllExpiredPasswordResetsAsync", null);
 
       var users = await _userDatabase.GetAsync(UserDatabaseQuery.All, cancellationToken).ConfigureAwait(false);
-      var usersWithExpiredPasswordRestSecrets = users.Where(a => a.PasswordResetSecret != null && a.PasswordResetDate.HasValue && ((_timeProvider.GetUtcDateTimeNow() - a.PasswordResetDate.Value).TotalDays > 1));
-      foreach (var user in usersWithExpiredPasswordRestSecrets)
+      var usersWithExpiredPasswordResetSecrets = users.Where(a => a.PasswordResetSecret != null && a.PasswordResetDate.HasValue && ((_timeProvider.GetUtcDateTimeNow() - a.PasswordResetDate.Value).TotalDays > 1));
+      foreach (var user in usersWithExpiredPasswordResetSecrets)
         await _userDatabase.SaveAsync(user.RemoveResetPassword(), cancellationToken).ConfigureAwait(false);
     }
 

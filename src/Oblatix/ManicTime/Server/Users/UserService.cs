@@ -56,7 +56,7 @@ public partial class UserService(
     private readonly ILogger<UserService> _logger = logger;
     private readonly TokenGenerator _tokenGenerator = tokenGenerator;
     /// <summary>
-    /// Keyed by username, so creation is serialised per name.
+    /// Keyed by user type and key, so creation is serialised per account.
     /// </summary>
     private readonly AsyncLockWithKey _getOrCreateUserLock = new AsyncLockWithKey(true);
     private readonly ServerRoleDatabase _serverRoleDatabase = serverRoleDatabase;
@@ -153,11 +153,11 @@ public partial class UserService(
     {
         var allUsers = await _userDatabase.GetAllAsync(cancellationToken);
 
-        foreach (var windowsUsers in allUsers.OfType<WindowsUser>())
+        foreach (var windowsUser in allUsers.OfType<WindowsUser>())
         {
             // Accounts no longer found in the directory are skipped and keep their stored
             // username.
-            var user = _windowsUserFinder.FindByUsername(windowsUsers.Username);
+            var user = _windowsUserFinder.FindByUsername(windowsUser.Username);
             if (user == null)
             {
                 continue;
@@ -174,15 +174,15 @@ public partial class UserService(
             }
             catch (Exception ex)
             {
-                _logger.LogWarning(ex, "Failed to determine username for user '{Username}'. They have been skipped from the renaming.", windowsUsers.Username);
+                _logger.LogWarning(ex, "Failed to determine username for user '{Username}'. They have been skipped from the renaming.", windowsUser.Username);
                 continue;
             }
 
             // Compared case-insensitively after normalising through Username.New, so differences
             // in letter case alone do not trigger an update.
-            if (!string.Equals(Username.New(existingUsername), windowsUsers.Username, StringComparison.OrdinalIgnoreCase))
+            if (!string.Equals(Username.New(existingUsername), windowsUser.Username, StringComparison.OrdinalIgnoreCase))
             {
-                var serverUser = await _userDatabase.GetUserAsync(windowsUsers.UserId, cancellationToken);
+                var serverUser = await _userDatabase.GetUserAsync(windowsUser.UserId, cancellationToken);
                 await _userDatabase.SaveAsync(
                     serverUser!.Update(Username.New(existingUsername), serverUser.DisplayName, serverUser.UserKey, null),
                     cancellationToken);
