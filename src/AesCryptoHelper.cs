@@ -58,8 +58,6 @@ static class AesCryptoHelper
 
         ms.Position = 0;
 
-        var xmlRepository = XElement.Load(ms);
-
-        return xmlRepository;
+        return XElement.Load(ms);
     }
 }

@@ -44,14 +44,13 @@ internal class XmlElementRepository(IGlobalAppSettingsSnapshot appSettings, ILog
         if (string.IsNullOrEmpty(friendlyName) == false && friendlyName.All(IsAllowedNameChar))
         {
             var dataProtectionKeysDir = GetDataProtectionKeysDir();
-            var filePath = default(string);
 
             if (dataProtectionKeysDir.Exists == false)
             {
                 dataProtectionKeysDir.Create();
             }
 
-            filePath = Path.Combine(dataProtectionKeysDir.FullName, friendlyName + ".xml");
+            var filePath = Path.Combine(dataProtectionKeysDir.FullName, friendlyName + ".xml");
 
             _logger.LogInformation($"Storing {friendlyName} to file {filePath}");
 
@@ -83,9 +82,7 @@ internal class XmlElementRepository(IGlobalAppSettingsSnapshot appSettings, ILog
 
     private static bool IsAllowedNameChar(char value)
     {
-        var result = value is >= 'A' and <= 'Z' or >= 'a' and <= 'z' or >= '0' and <= '9' or '.' or '-';
-
-        return result;
+        return value is >= 'A' and <= 'Z' or >= 'a' and <= 'z' or >= '0' and <= '9' or '.' or '-';
     }
 
     private DirectoryInfo GetDataProtectionKeysDir()

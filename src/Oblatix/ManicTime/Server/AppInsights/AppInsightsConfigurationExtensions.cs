@@ -31,7 +31,7 @@ public static class AppInsightsConfigurationExtensions
             // The sampling extension takes excluded types as one comma-separated string.
             var commaSeparatedExcludeTypes = settings.ExcludedTypes == null ? null : string.Join(",", settings.ExcludedTypes);
 
-            Microsoft.ApplicationInsights.Extensibility.TelemetryProcessorChainBuilderExtensions.UseSampling(builder, settings.Percentage!.Value, excludedTypes: commaSeparatedExcludeTypes);
+            builder.UseSampling(settings.Percentage!.Value, excludedTypes: commaSeparatedExcludeTypes);
 
             // Nothing registered with Use takes effect until the chain is built.
             builder.Build();

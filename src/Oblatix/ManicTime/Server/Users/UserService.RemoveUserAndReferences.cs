@@ -77,7 +77,7 @@ namespace Oblatix.ManicTime.Server.Users
 
             {
                 using var settingsEditor = await _globalAppSettings
-                    .GetUpdaterAsync(new[] { new SettingsScope("User", user.UserId.ToString()) }, null, cancellationToken)
+                    .GetUpdaterAsync(new[] { SettingsScopes.User(user.UserId) }, null, cancellationToken)
                     .ConfigureAwait(false);
                 var keys = settingsEditor.GetAllRootKeys();
                 foreach (var key in keys)

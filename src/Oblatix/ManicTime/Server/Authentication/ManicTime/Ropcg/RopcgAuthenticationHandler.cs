@@ -32,7 +32,7 @@ public class RopcgAuthenticationHandler : AuthenticationHandler<RopcgAuthenticat
         }
 
         var authorization = (string)Request.Headers[HeaderNames.Authorization];
-        Response.Headers.Append(HeaderNames.WWWAuthenticate, "Bearer");
+        Response.Headers.Append(HeaderNames.WWWAuthenticate, RopcgContants.TokenTypes.Bearer);
         if (string.IsNullOrEmpty(authorization))
         {
             return AuthenticateResult.Fail("Authorization header is not present.");

@@ -119,7 +119,7 @@ public class RopcgMiddleware
     {
         using (Profiler.Task($"{nameof(RopcgMiddleware)}.WriteResponse"))
         {
-            context.Response.Headers.Append(HeaderNames.WWWAuthenticate, "Bearer");
+            context.Response.Headers.Append(HeaderNames.WWWAuthenticate, RopcgContants.TokenTypes.Bearer);
             context.Response.Headers.Append(HeaderNames.ContentType, MediaTypes.ApplicationJson);
             context.Response.StatusCode = statusCode;
 

@@ -43,12 +43,9 @@ public class RopcgResponseMiddleware
 
                 var formatter = options.Value.OutputFormatters.OfType<NewtonsoftJsonOutputFormatter>().First();
 
-                var writerFactoryWriterCreator =
-                    new Func<Stream, System.Text.Encoding, TextWriter>(writerFactory.CreateWriter);
-
                 var formatterContext = new OutputFormatterWriteContext(
                     context.Response.HttpContext,
-                    writerFactoryWriterCreator,
+                    writerFactory.CreateWriter,
                     typeof(V3HomeResource),
                     data);
 
